@@ -1,0 +1,44 @@
+using System;
+
+namespace Selbedex.AdvInstExtUtils
+{
+    /// <summary>
+    /// Package, command set, editor and project factory GUIDs. They must match the values
+    /// registered for the package, so changing any of them breaks registration.
+    /// </summary>
+    public static class GuidList
+    {
+        public const string guidAdvInstProjectEditorPkgString = "85267c4c-4bfc-40bb-97c3-675639887cec";
+        public const string guidAdvInstProjectEditorCmdSetString = "6dfa036a-614e-4a7a-b947-d3b469928f33";
+        public const string guidAdvInstProjectEditorEditorFactoryString = "ae40a4d1-a614-4a08-b9e2-b74e011783ed";
+
+        public static readonly Guid guidAdvInstProjectEditorCmdSet = new Guid(guidAdvInstProjectEditorCmdSetString);
+        public static readonly Guid guidAdvInstProjectEditorEditorFactory = new Guid(guidAdvInstProjectEditorEditorFactoryString);
+
+        public const string guidAipViewerAdvInstProjectEditorString = "dfa640ba-5d77-4e9e-8caf-82a900ccb12e";
+
+        public static readonly Guid guidAipViewerAdvInstProjectEditor = new Guid(guidAipViewerAdvInstProjectEditorString);
+
+
+        public const string guidAdvancedInstallerImportCmdSetString = "cc6ead62-57af-441a-9cd2-a679d1c431f4";
+        public const string guidAdvInstVSPkgString = "634d2762-4905-4843-b74c-649d410524f9";
+        public const string guidAdvInstVSCmdSetString = "b5431066-1006-4e3f-8f8b-3bf4c89da842";
+        public const string guidAdvInstVSOptionsPgString = "27fa9ebc-e505-4b5c-bcc5-29d8548900ef";
+        public const string guidAdvInstVSOutWndString = "daa45c04-efb6-4e5a-a705-23a33d40537d";
+
+        public static readonly Guid guidAdvancedInstallerImportCmdSet
+            = new Guid(guidAdvancedInstallerImportCmdSetString);
+        public static readonly Guid guidAdvInstVSCmdSet = new Guid(guidAdvInstVSCmdSetString);
+
+        /// <summary>
+        /// ShouldIgnoreProject compares project kinds to this GUID in brace format,
+        /// case-insensitively.
+        /// </summary>
+        public const string guidAdvInstProjectFactoryString = "840c416c-b8f3-42bc-b0dd-f6bb14c9f8cb";
+
+        public static readonly Guid guidAdvInstProjectFactory =
+            new Guid(guidAdvInstProjectFactoryString);
+
+        public const string guidAdvInstGeneralPropertyPage = "f84ac954-74b2-4d15-a450-b6de7b7d12c9";
+    };
+}

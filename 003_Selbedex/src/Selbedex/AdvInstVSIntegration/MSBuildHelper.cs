@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Microsoft.Build.Evaluation;
+using Microsoft.Build.Execution;
+using System.Collections;
+using Microsoft.Build.Framework;
+using Microsoft.Build.Construction;
+using Microsoft.Win32;
+using EnvDTE80;
+
+namespace Selbedex.AdvInstVSIntegration
+{
+    public static class MSBuildHelper
+    {
+        const string MSBUILD_EXCEPTION_MSG_FORMATED = "Unable to build \"{0}\" Target=\"{1}\" Configuration=\"{2}\" Platform=\"{3}\". ";
+        const string EXCEPTION_MSG_FORMATED = "Exception=\"{0}\"";
+
+        /// <summary>
+        /// Platform loses its spaces, e.g. "Any CPU" becomes "AnyCPU". Entries in aGlobalProperties
+        /// override Platform and Configuration. Any failure is rethrown with the project, targets,
+        /// configuration and platform in the message.
+        /// </summary>
+        public static BuildResult RunMSBuild(String aProjectFilename, String[] aTargets, String aConfiguration, String aPlatform, Dictionary<string, string> aGlobalProperties = null)
+        {
+            BuildManager bm = new BuildManager();
+            try
+            {
+                var projectPath = aProjectFilename;
+                var projectCollection = new ProjectCollection();
+                var project = projectCollection.LoadProject(projectPath);
+
+                var bp = new BuildParameters(projectCollection);
+                bm.BeginBuild(bp);
+
+                var props = new Dictionary<string, string>() { { "Platform", aPlatform.Replace(" ", string.Empty) }, { "Configuration", aConfiguration } };
+                if (aGlobalProperties != null)
+                    foreach (var p in aGlobalProperties) props[p.Key] = p.Value;
+
+                var buildRequestData = new BuildRequestData(aProjectFilename, props, null, aTargets, null);
+
+                var result = bm.PendBuildRequest(buildRequestData).Execute();
+
+                return result;
+            }
+            catch (System.Exception exc)
+            {
+                throw new System.Exception(String.Format(MSBUILD_EXCEPTION_MSG_FORMATED,
+                    aProjectFilename, string.Join(";", aTargets), aConfiguration, aPlatform) +
+                    String.Format(EXCEPTION_MSG_FORMATED, exc.Message), exc);
+            }
+            finally
+            {
+                // EndBuild runs even on failure, so the manager's BeginBuild is always closed.
+                bm.EndBuild();
+            }
+        }
+
+        /// <summary>
+        /// Returns the items of every requested target in order. Any failure, including a target
+        /// missing from the result, yields an empty sequence.
+        /// </summary>
+        public static IEnumerable<ITaskItem> GetMSBuildResultItems(String aProjectFilename, String[] aTargets, String aConfiguration, String aPlatform, Dictionary<string, string> aGlobalProperties = null)
+        {
+            try
+            {
+                var result = new List<ITaskItem>();
+                var buildResult = RunMSBuild(aProjectFilename, aTargets, aConfiguration, aPlatform, aGlobalProperties);
+                foreach (var target in aTargets)
+                    result.AddRange(buildResult[target].Items);
+                return result;
+            }
+            catch
+            {
+                return Enumerable.Empty<ITaskItem>();
+            }
+        }
+
+    };
+}
