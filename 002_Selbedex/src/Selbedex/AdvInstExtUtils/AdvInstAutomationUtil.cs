@@ -146,6 +146,40 @@ namespace Selbedex.AdvInstExtUtils
         }
 
 
+        /// <summary>
+        /// Finds the solution project with the given project GUID; null when the solution has none.
+        /// </summary>
+        public static Project FindProjectByGuid(IServiceProvider aServiceProvider, Guid aProjectGuid)
+        {
+            IVsSolution solution = aServiceProvider.GetService(typeof(SVsSolution)) as IVsSolution;
+            if (solution == null)
+                return null;
+
+            IVsHierarchy hierarchy;
+            if (solution.GetProjectOfGuid(ref aProjectGuid, out hierarchy) != VSConstants.S_OK || hierarchy == null)
+                return null;
+
+            Project project;
+            GetProjectFromIVsHierarchy(aServiceProvider, hierarchy, out project);
+            return project;
+        }
+
+        /// <summary>
+        /// The GUID the solution knows the project by; Guid.Empty when it is not found.
+        /// </summary>
+        public static Guid GetProjectGuid(IServiceProvider aServiceProvider, Project aProject)
+        {
+            Guid projectGuid = Guid.Empty;
+            IVsHierarchy hierarchy;
+            if (GetIVsHierarchyFromProject(aServiceProvider, aProject, out hierarchy) != VSConstants.S_OK || hierarchy == null)
+                return projectGuid;
+
+            IVsSolution solution = aServiceProvider.GetService(typeof(SVsSolution)) as IVsSolution;
+            solution.GetGuidOfProject(hierarchy, out projectGuid);
+            return projectGuid;
+        }
+
+
         public static Project FindProjectByName(EnvDTE.DTE aDTE, string aProjectName)
         {
             // Only the first project with an exactly matching, case-sensitive Name is returned,

@@ -95,6 +95,13 @@ namespace Selbedex.AdvInstExtUtils
         public const string kTruePropertyValue = "true";
 
         /// <summary>
+        /// The two output groups GetOutputFiles computes with MSBuild.
+        /// </summary>
+        public const string kOutputGrpPrimary = "PrimaryOutput";
+
+        public const string kOutputGrpReferences = "References";
+
+        /// <summary>
         /// Both targets run in one build; the second target's items are paths relative to the
         /// output directory of the first.
         /// </summary>
@@ -385,7 +392,7 @@ namespace Selbedex.AdvInstExtUtils
 
                 var resultFiles = new List<string>();
 
-                foreach (Microsoft.VisualStudio.VCProjectEngine.VCReference vcReference in vcProj.VCReferences)
+                foreach (Microsoft.VisualStudio.VCProjectEngine.VCReference vcReference in (Microsoft.VisualStudio.VCProjectEngine.IVCCollection)vcProj.VCReferences)
                 {
                     if (!string.IsNullOrEmpty(vcReference.FullPath))
                     {

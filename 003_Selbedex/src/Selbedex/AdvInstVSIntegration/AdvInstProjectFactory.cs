@@ -64,6 +64,13 @@ namespace Selbedex.AdvInstVSIntegration
                 }
             }
 
+            // An existing project whose build targets import no longer resolves is repaired
+            // before it is opened.
+            if ((flags & (uint)__VSCREATEPROJFLAGS.CPF_OPENFILE) != 0)
+            {
+                new AdvInstProjectUpgrade(fileName, (IServiceProvider)this.Package).UpdateImportTarget();
+            }
+
             return base.CanCreateProject(fileName, flags);
         }
 

@@ -34,6 +34,7 @@ using static System.Windows.MessageBox;
 using System.Windows;
 using IDataObject = Microsoft.VisualStudio.OLE.Interop.IDataObject;
 using MessageBox = System.Windows.MessageBox;
+using VsMenus = Microsoft.VisualStudio.Project.VsMenus;
 
 #endregion
 
@@ -105,6 +106,11 @@ namespace Selbedex.AdvInstVSIntegration
         {
             mPackage = package;
             AdvInstCore = Selbedex.AdvInstExtUtils.AppContext.AdvInstCore;
+            InitializeImageList();
+            SupportsProjectDesigner = true;
+            OnChildAdded += AdvInstProjectNode_OnChildAdded;
+            OnChildRemoved += AdvInstProjectNode_OnChildRemoved;
+            AdvinstPostBuild += AdvinstPostBuildEventHandler;
         }
 
         #region PasteFromClipboard tools
@@ -397,7 +403,7 @@ namespace Selbedex.AdvInstVSIntegration
 
                         // capturing DTE.Dispatcher in order to access the UI thread from this worker thread
                         var dte = iter.OutputsManager.AutomationDTE;
-                        var dispatcher = HwndSource.FromHwnd(new IntPtr(dte.MainWindow.HWnd)).RootVisual.Dispatcher;
+                        var dispatcher = HwndSource.FromHwnd(dte.MainWindow.HWnd).RootVisual.Dispatcher;
 
                         // Loading runs off the UI thread. The refresh and the rebuild of
                         // configurations go back through the main window's dispatcher because they
@@ -469,6 +475,8 @@ namespace Selbedex.AdvInstVSIntegration
             // This runs after "All" may have been added. For a new project the count is 1, so
             // "All" stays.
             DeleteDefaultAdvinstConfig();
+            mSolutionCfgChanged = this.VSProject.Project.DTE.Events.CommandEvents[VSConstants.GUID_VSStandardCommandSet97.ToString("B"), (int)VSConstants.VSStd97CmdID.SolutionCfg];
+            mSolutionCfgChanged.AfterExecute += SolutionCfgChanged_AfterExecute;
             base.OnAfterProjectOpen(sender, e);
         }
 
@@ -833,6 +841,10 @@ namespace Selbedex.AdvInstVSIntegration
         private void AdvInstProjectNode_OnChildAdded(object sender, HierarchyNodeEventArgs e)
         {
             AdvInstProjectFileNode fileNode = e.Child as AdvInstProjectFileNode;
+            if (null != fileNode)
+            {
+                fileNode.UpdateBuildConfigs();
+            }
         }
 
         private void AdvInstProjectNode_OnChildRemoved(object sender, HierarchyNodeEventArgs e)

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Selbedex.AdvInstExtUtils.AICommands;
 using Selbedex.AdvInstExtUtils;
+using Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner;
 
 
 
@@ -14,12 +15,6 @@ namespace Selbedex.AdvInstProjectEditor
 	/// </summary>
 	public partial class HelpControl : UserControl
 	{
-		/// <summary>
-		/// Set by SetAipPath; the licence window gets it, so it must be set before that button is
-		/// used.
-		/// </summary>
-		string                      mAipPath;
-
 		//1_click_help constants
 		const string AdvancedInstallerProductPage = "http://www.product-site.example";
 		const string AdvancedInstallerOnlineHelpPage = "http://www.product-site.example/user-guide/ai-ext-vs.html";
@@ -30,11 +25,6 @@ namespace Selbedex.AdvInstProjectEditor
 		public HelpControl()
 		{
 			InitializeComponent();
-		}
-
-		public void SetAipPath(string aAipPath)
-		{
-			mAipPath = aAipPath;
 		}
 
 		private void OnlineHelpButton_Click(object sender, RoutedEventArgs e)
@@ -55,8 +45,10 @@ namespace Selbedex.AdvInstProjectEditor
 		private void LicenseInfoButton_Click(object sender, RoutedEventArgs e)
 		{
 			SecondaryOptions.IsOpen = false;
+			// The designer's view model is the data context; it reads the licence through the aip's node.
+			ProjectDesignerViewModel lDesigner = DataContext as ProjectDesignerViewModel;
 			LicenseInfoWnd lLicenseWnd = new LicenseInfoWnd();
-			lLicenseWnd.SetAipPath(mAipPath);
+			lLicenseWnd.SetLicenseInfo(lDesigner != null ? lDesigner.LicenseInfo : null);
 			lLicenseWnd.ShowModal();
         }
 

@@ -1,72 +1,44 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
-using System.CodeDom.Compiler;
+using Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner;
 
-namespace Selbedex.AdvInstProjectEditor
+namespace Selbedex.AdvInstProjectEditor.View.ProjectDesigner
 {
     /// <summary>
     /// Interaction logic for MsiDesigner.xaml
     /// </summary>
     public partial class MsiDesigner : EditableUserControl
     {
-        private AIPData mData;
-        private AIPProductDetails mProductDetails;
+        /// <summary>
+        /// The tabs in XAML order.
+        /// </summary>
+        public enum eDesignerView
+        {
+            Product,
+            InstallPars,
+            LaunchConds,
+            Files,
+            Dialogs
+        }
 
         /// <summary>
         /// Index of the selected tab in XAML order: 0 Product Details, 1 Install Parameters, 2
         /// Launch Conditions, 3 Files and Folders, 4 Dialogs.
         /// </summary>
-        public int CurrentView
+        public int CurrentViewIndex
         {
             get { return ViewSelector.SelectedIndex; }
         }
 
         /// <summary>
-        /// Raised when the selected tab changes and after new project data is set.
+        /// Raised when the selected tab changes.
         /// </summary>
         public event EventHandler ViewChanged;
 
         public MsiDesigner()
         {
             InitializeComponent();
-        }
-
-        /// <summary>
-        /// Called when the data cound be possibly changed
-        /// (different project was loaded).
-        /// </summary>
-        /// <param name="aAipData">The new AIPData.</param>
-        public void SetAipData(AIPData aAipData)
-        {
-            mData = aAipData;
-
-            // A new wrapper is built for each project so the grid never keeps the previous
-            // project's details.
-            mProductDetails = new AIPProductDetails(mData);
-            ProductDetailsGrid.SelectedObject = mProductDetails;
-
-            // Both surfaces share one builds collection, but each navigator keeps its own selected
-            // build.
-            InstallParsViewer.AipBuilds.ItemsSource = mData.BuildsCollection;
-            LaunchCondsViewer.AipBuilds.ItemsSource = mData.BuildsCollection;
-
-            // One-way bindings: the views follow mData and never write back to it.
-            Binding filesBind = new Binding("FilesAndFolders");
-            filesBind.Source = mData;
-            filesBind.Mode = BindingMode.OneWay;
-            FilesViewPanel.SetBinding(FilesAndFoldersView.FilesProperty, filesBind);
-            FilesViewPanel.AdvinstOutputsManager = mData.AdvInstOutputsManager;
-
-            Binding dialogBind = new Binding("InstallDialogs");
-            dialogBind.Source = mData;
-            dialogBind.Mode = BindingMode.OneWay;
-            DialogsList.SetBinding(DialogsView.DialogItemsProperty, dialogBind);
-
-            // Raised even when the tab did not change, so listeners refresh for the newly loaded
-            // project.
-            OnViewChanged();
         }
 
         private void InstallParsGrid_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -76,13 +48,13 @@ namespace Selbedex.AdvInstProjectEditor
             if (null == sender)
                 return;
 
-            // Any data context that is not an AIPBuildData, including null when no build is
-            // selected, clears the grid.
-            AIPBuildData currentBuild = e.NewValue as AIPBuildData;
+            // Any data context that is not a build of the navigator, including null when no build
+            // is selected, clears the grid.
+            AIPBuildInstallPars currentBuild = e.NewValue as AIPBuildInstallPars;
 
             if (null != currentBuild)
             {
-                propGrid.SelectedObject = currentBuild.InstallPars;
+                propGrid.SelectedObject = currentBuild;
             }
             else
             {
@@ -108,9 +80,9 @@ namespace Selbedex.AdvInstProjectEditor
         /// method was created because we needed access to the 
         /// ProductDetailsGrid property. This might be corrected in the future.
         /// </summary>
-        protected override void SignalPropertyChanged(string aPropertyName)
+        protected override void NotifyPropertyChanged(string aPropertyName)
         {
-            base.SignalPropertyChanged(aPropertyName);
+            base.NotifyPropertyChanged(aPropertyName);
             // Runs after the base notification, so the grid is resynced on every property change
             // and not only on edit-state changes.
             ProductDetailsGrid.IsEditEnabled = IsEditEnabled;

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
-namespace Selbedex.AdvInstProjectEditor
+namespace Selbedex.AdvInstProjectEditor.View.ProjectDesigner
 {
     /// <summary>
     /// Interaction logic for PerBuildSurface.xaml

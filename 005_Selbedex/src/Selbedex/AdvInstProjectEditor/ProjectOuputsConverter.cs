@@ -11,7 +11,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 
 using Selbedex.AdvInstExtUtils;
 
-namespace Selbedex.AdvInstProjectEditor
+namespace Selbedex.AdvInstProjectEditor.View.Dialogs
 {    
     /// <summary>
     /// Contains a visual representation of a Project node

@@ -18,7 +18,7 @@ using VSLangProj;
 
 using Selbedex.AdvInstExtUtils;
 
-namespace Selbedex.AdvInstProjectEditor
+namespace Selbedex.AdvInstProjectEditor.View.Dialogs
 {
     /// <summary>
     /// Interaction logic for ProjectOuputsWindow.xaml
@@ -250,10 +250,7 @@ namespace Selbedex.AdvInstProjectEditor
                 {
                     // Get output files out of project
                     projectOutput.Files.AddRange(
-                        mAdvinstManager.GetOutputFiles(aProjectNode.Project,
-                            aProjectNode.Project.ConfigurationManager.ActiveConfiguration.ConfigurationName,
-                            aProjectNode.Project.ConfigurationManager.ActiveConfiguration.PlatformName,
-                            projectOutput.OutputName));
+                        mAdvinstManager.GetOutputFiles(aProjectNode.Project, projectOutput.OutputName));
                 }
         }
 
@@ -282,8 +279,8 @@ namespace Selbedex.AdvInstProjectEditor
                         this.mAdvinstManager.NotifyProjectChanged(this, new AdvInstProjectOutputsManager.ProjectOutputChangeEventArgs
                         {
                             Project = projNode.Project,
-                            Reason = projOutput.IsChecked ? AdvInstProjectOutputsManager.ProjectOutputChangeEventArgs.ChangeReason.ReferencedOutputGroupAdded
-                                                     : AdvInstProjectOutputsManager.ProjectOutputChangeEventArgs.ChangeReason.ReferencedOutputGroupRemoved,
+                            Reason = projOutput.IsChecked ? AdvInstProjectOutputsManager.ProjectOutputChangeEventArgs.ChangeReason.ProjectOutputAdded
+                                                     : AdvInstProjectOutputsManager.ProjectOutputChangeEventArgs.ChangeReason.ProjectOutputRemoved,
                             OutputName = projOutput.OutputName
                         }
                         );

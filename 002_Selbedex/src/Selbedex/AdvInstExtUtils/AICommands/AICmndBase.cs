@@ -18,7 +18,7 @@ namespace Selbedex.AdvInstExtUtils.AICommands
 
 
 		// a fixed part of any AI installation
-		private const string AiFixedSubPath = @"bin\x86\";
+		internal const string AiFixedSubPath = @"bin\x86\";
 
         public enum ApplicationType
         {

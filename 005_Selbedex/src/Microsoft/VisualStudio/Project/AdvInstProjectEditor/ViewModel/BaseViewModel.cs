@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Microsoft.VisualStudio.Project.AdvInstProjectEditor.ViewModel
+namespace Selbedex.AdvInstProjectEditor.ViewModel
 {
   public class BaseViewModel : INotifyPropertyChanged
   {

@@ -1,0 +1,8 @@
+namespace Selbedex.AdvInstExtUtils.Core
+{
+    public enum AipContentType
+    {
+        Msi,
+        NonMsi
+    }
+}
