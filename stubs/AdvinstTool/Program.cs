@@ -91,11 +91,6 @@ namespace AdvinstTool
                     case "/execute":
                         Execute(Arg(aArgs, 1), Arg(aArgs, 2));
                         break;
-                    case "/edit":
-                        if (Arg(aArgs, 2) != "/ListVsProjects")
-                            throw new ToolError(1, "Unknown edit command.");
-                        ListVsProjects(LoadAip(Arg(aArgs, 1)), Option(aArgs, "-solution"));
-                        break;
                     case "/registerstandin":
                         RegisterStandIn();
                         break;
@@ -268,15 +263,6 @@ namespace AdvinstTool
             }
         }
 
-        static void ListVsProjects(XDocument aDoc, string aSolution)
-        {
-            Console.WriteLine(new XElement("VsProjects", Rows(aDoc, kVsProjectComp)
-                .Where(r => string.IsNullOrEmpty((string)r.Attribute("Solution")) || aSolution == null
-                    || string.Equals((string)r.Attribute("Solution"), aSolution, StringComparison.OrdinalIgnoreCase))
-                .Select(r => new XElement("Project", new XAttribute("ProjectGuid", (string)r.Attribute("ProjectId")),
-                    new XAttribute("OutputGroup", (string)r.Attribute("OutputGroup"))))));
-        }
-
         /// <summary>
         /// The GUI launcher: records which aip it opened, at which view, in gui-opened.log beside itself.
         /// </summary>
@@ -311,7 +297,6 @@ namespace AdvinstTool
         static void Execute(string aAipPath, string aAicPath)
         {
             XDocument lDoc = LoadAip(aAipPath);
-            bool lModified = false;
 
             foreach (string lLine in File.ReadAllLines(aAicPath))
             {
@@ -335,7 +320,6 @@ namespace AdvinstTool
                         break;
                     case "SetProperty":
                         SetProperty(lDoc, Required(lTokens, "-name"), Required(lTokens, "-value"));
-                        lModified = true;
                         break;
                     case "ListBuilds":
                         foreach (XElement lBuild in Rows(lDoc, kBuildComp))
@@ -358,15 +342,12 @@ namespace AdvinstTool
                         AddRow(lDoc, kVsProjectComp, "ProjectId", Required(lTokens, "-project_id"), "ProjectName", Required(lTokens, "-project_name"),
                             "OutputGroup", Required(lTokens, "-output_group"), "Solution", Option(lTokens, "-solution") ?? string.Empty,
                             "Outputs", Option(lTokens, "-outputs") ?? string.Empty);
-                        lModified = true;
                         break;
                     case "RemVsOutputGroup":
-                        lModified |= RemoveVsOutputGroup(lDoc, Required(lTokens, "-project_id"), Required(lTokens, "-output_group"));
+                        RemoveVsOutputGroup(lDoc, Required(lTokens, "-project_id"), Required(lTokens, "-output_group"));
                         break;
                     case "Save":
-                        if (lModified || !HasFlag(lTokens, "-onlyModified"))
-                            Save(lDoc, aAipPath);
-                        lModified = false;
+                        Save(lDoc, aAipPath);
                         break;
                     default:
                         throw new ToolError(2, "Unknown command: " + lLine);
@@ -389,13 +370,11 @@ namespace AdvinstTool
                         (string)lRow.Attribute("ProjectId"), (string)lRow.Attribute("ProjectName"), (string)lRow.Attribute("OutputGroup"));
         }
 
-        static bool RemoveVsOutputGroup(XDocument aDoc, string aProjectId, string aOutputGroup)
+        static void RemoveVsOutputGroup(XDocument aDoc, string aProjectId, string aOutputGroup)
         {
             Guid lId = new Guid(aProjectId);
-            List<XElement> lRows = Rows(aDoc, kVsProjectComp).Where(r => new Guid((string)r.Attribute("ProjectId")) == lId
-                && (string)r.Attribute("OutputGroup") == aOutputGroup).ToList();
-            lRows.ForEach(r => r.Remove());
-            return lRows.Count > 0;
+            Rows(aDoc, kVsProjectComp).Where(r => new Guid((string)r.Attribute("ProjectId")) == lId
+                && (string)r.Attribute("OutputGroup") == aOutputGroup).ToList().ForEach(r => r.Remove());
         }
 
         #endregion

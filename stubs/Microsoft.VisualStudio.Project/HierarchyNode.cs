@@ -13,13 +13,11 @@ using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 namespace Microsoft.VisualStudio.Project
 {
   [Flags]
-  public enum QueryStatusResult { NOTSUPPORTED = 0, SUPPORTED = 1, ENABLED = 2, LATCHED = 4, NINCHED = 8, INVISIBLE = 16 }
+  public enum QueryStatusResult { NOTSUPPORTED = 0, SUPPORTED = 1, ENABLED = 2, INVISIBLE = 16 }
 
-  public enum DropDataType { None, Shell, VsStg, VsRef }
+  public enum DropDataType { None, Shell }
 
   public enum HierarchyAddType { AddNewItem, AddExistingItem }
-
-  public enum WindowFrameShowAction { DoNotShow, Hide, Show, ShowNoActivate }
 
   public static class VsMenus
   {
@@ -38,9 +36,8 @@ namespace Microsoft.VisualStudio.Project
   /// </summary>
   public abstract class HierarchyNode
   {
-    public enum DropEffect { None = 0, Copy = 1, Move = 2, Link = 4 }
+    public enum DropEffect { None = 0, Copy = 1 }
 
-    public const int NoImage = -1;
     private NodeProperties mNodeProperties;
 
     // Only the project node itself is made without a root.
@@ -65,7 +62,7 @@ namespace Microsoft.VisualStudio.Project
     public OleServiceProvider OleServiceProvider { get; } = new OleServiceProvider();
     public virtual string Url => ItemNode?.Url;
     public virtual string Caption => Path.GetFileName(Url);
-    public virtual int ImageIndex => NoImage;
+    public virtual int ImageIndex => -1;
     public virtual object Object => this;
     public NodeProperties NodeProperties => mNodeProperties ?? (mNodeProperties = CreatePropertiesObject());
     #endregion
@@ -188,11 +185,6 @@ namespace Microsoft.VisualStudio.Project
       mServices[aServiceType.GUID] = new KeyValuePair<Type, object>(aServiceType, aServiceInstance);
     }
 
-    public void AddService(Type aServiceType, ServiceCreatorCallback aCallback, bool aShouldDispose)
-    {
-      AddService(aServiceType, (object)aCallback, aShouldDispose);
-    }
-
     public int QueryService(ref Guid aSid, ref Guid aIid, out IntPtr aObject)
     {
       aObject = IntPtr.Zero;
@@ -217,24 +209,22 @@ namespace Microsoft.VisualStudio.Project
 
     protected HierarchyNode Node { get; private set; }
 
-    public virtual int Open(ref Guid aLogicalView, IntPtr aDocDataExisting, out IVsWindowFrame aFrame, WindowFrameShowAction aAction)
+    // Opens the document without showing its frame.
+    public virtual int Open(ref Guid aLogicalView, IntPtr aDocDataExisting, out IVsWindowFrame aFrame)
     {
       Guid lEditor = Guid.Empty;
-      return OpenWithSpecific(0, ref lEditor, null, ref aLogicalView, aDocDataExisting, out aFrame, aAction);
+      return OpenWithSpecific(ref lEditor, ref aLogicalView, aDocDataExisting, out aFrame);
     }
 
     // An empty editor type opens the standard editor of the file, another the given editor.
-    public virtual int OpenWithSpecific(uint aEditorFlags, ref Guid aEditorType, string aPhysicalView, ref Guid aLogicalView, IntPtr aDocDataExisting, out IVsWindowFrame aFrame, WindowFrameShowAction aAction)
+    protected int OpenWithSpecific(ref Guid aEditorType, ref Guid aLogicalView, IntPtr aDocDataExisting, out IVsWindowFrame aFrame)
     {
       aFrame = null;
       IVsUIShellOpenDocument lOpen = Node.GetService(typeof(SVsUIShellOpenDocument)) as IVsUIShellOpenDocument;
       ProjectNode lProject = Node.ProjectMgr;
-      int lResult = lOpen == null ? VSConstants.E_FAIL : aEditorType == Guid.Empty
+      return lOpen == null ? VSConstants.E_FAIL : aEditorType == Guid.Empty
         ? lOpen.OpenStandardEditor((uint)__VSOSEFLAGS.OSE_ChooseBestStdEditor, Node.Url, ref aLogicalView, Node.Caption, lProject, Node.ID, aDocDataExisting, lProject.OleSite, out aFrame)
-        : lOpen.OpenSpecificEditor(aEditorFlags, Node.Url, ref aEditorType, aPhysicalView, ref aLogicalView, Node.Caption, lProject, Node.ID, aDocDataExisting, lProject.OleSite, out aFrame);
-      if (lResult == VSConstants.S_OK && aFrame != null && aAction != WindowFrameShowAction.DoNotShow)
-        lResult = aAction == WindowFrameShowAction.Show ? aFrame.Show() : aAction == WindowFrameShowAction.Hide ? aFrame.Hide() : aFrame.ShowNoActivate();
-      return lResult;
+        : lOpen.OpenSpecificEditor(0, Node.Url, ref aEditorType, null, ref aLogicalView, Node.Caption, lProject, Node.ID, aDocDataExisting, lProject.OleSite, out aFrame);
     }
 
     public virtual void Close(__FRAMECLOSE aCloseFlag)
@@ -260,10 +250,10 @@ namespace Microsoft.VisualStudio.Project
   {
     public ProjectDesignerDocumentManager(ProjectNode aNode) : base(aNode) { }
 
-    public override int Open(ref Guid aLogicalView, IntPtr aDocDataExisting, out IVsWindowFrame aFrame, WindowFrameShowAction aAction)
+    public override int Open(ref Guid aLogicalView, IntPtr aDocDataExisting, out IVsWindowFrame aFrame)
     {
       Guid lEditor = VSConstants.GUID_ProjectDesignerEditor;
-      return OpenWithSpecific(0, ref lEditor, null, ref aLogicalView, aDocDataExisting, out aFrame, aAction);
+      return OpenWithSpecific(ref lEditor, ref aLogicalView, aDocDataExisting, out aFrame);
     }
   }
 

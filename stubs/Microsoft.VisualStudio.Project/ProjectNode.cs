@@ -18,11 +18,7 @@ namespace Microsoft.VisualStudio.Project
 {
   public enum MSBuildResult { Failed, Successful }
 
-  public class AfterProjectFileOpenedEventArgs : EventArgs
-  {
-    public AfterProjectFileOpenedEventArgs(bool aAdded) { Added = aAdded; }
-    public bool Added { get; private set; }
-  }
+  public class AfterProjectFileOpenedEventArgs : EventArgs { }
 
   public class Url
   {
@@ -138,7 +134,7 @@ namespace Microsoft.VisualStudio.Project
 
     protected virtual void OnAfterProjectOpen(object aSender, AfterProjectFileOpenedEventArgs aArgs) { }
 
-    internal void RaiseAfterProjectOpen(object aSender, bool aAdded) { OnAfterProjectOpen(aSender, new AfterProjectFileOpenedEventArgs(aAdded)); }
+    internal void RaiseAfterProjectOpen(object aSender) { OnAfterProjectOpen(aSender, new AfterProjectFileOpenedEventArgs()); }
     #endregion
 
     #region Project file
@@ -455,7 +451,7 @@ namespace Microsoft.VisualStudio.Project
       if (lNode == null)
         throw new ArgumentException(SR.GetString(SR.ParameterMustBeAValidItemId, CultureInfo.CurrentUICulture), "aItemId");
       DocumentManager lManager = lNode.GetDocumentManager();
-      return lManager == null ? VSConstants.E_FAIL : lManager.Open(ref aLogicalView, aDocDataExisting, out aFrame, WindowFrameShowAction.DoNotShow);
+      return lManager == null ? VSConstants.E_FAIL : lManager.Open(ref aLogicalView, aDocDataExisting, out aFrame);
     }
 
     public int GetItemContext(uint aItemId, out IOleServiceProvider aServiceProvider)
@@ -512,8 +508,6 @@ namespace Microsoft.VisualStudio.Project
     }
 
     internal ProjectElement(ProjectNode aProject, XElement aElement) { mProject = aProject; mElement = aElement; }
-
-    public string ItemName => mElement.Name.LocalName;
 
     public string Url => ProjectNode.FullPathOf(mProject.ProjectFolder, GetMetadata("Include"));
 

@@ -210,7 +210,7 @@ namespace Microsoft.VisualStudio.Project
     {
       ProjectNode lProject = aHierarchy as ProjectNode;
       if (lProject != null)
-        lProject.RaiseAfterProjectOpen(this, aAdded != 0);
+        lProject.RaiseAfterProjectOpen(this);
       return VSConstants.S_OK;
     }
   }

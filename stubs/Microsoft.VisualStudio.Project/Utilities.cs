@@ -14,11 +14,11 @@ using IDataObject = Microsoft.VisualStudio.OLE.Interop.IDataObject;
 
 namespace Microsoft.VisualStudio.Project
 {
-  public enum HResult { S_OK = 0, S_FALSE = 1 }
+  public enum HResult { S_OK = 0 }
 
   public enum OleConstants { OLECMDERR_E_NOTSUPPORTED = unchecked((int)0x80040100), OLECMDERR_E_UNKNOWNGROUP = unchecked((int)0x80040104) }
 
-  public enum PropPageStatus { Dirty = 0x1, Validate = 0x2, Clean = 0x4 }
+  public enum PropPageStatus { Dirty = 0x1, Clean = 0x4 }
 
   public enum ImageListDrawItemConstants { ILD_NORMAL = 0 }
 

@@ -26,15 +26,6 @@ namespace VsServices
             return (T)new StandIn(aTarget, typeof(T), aMoreTypes).GetTransparentProxy();
         }
 
-        /// <summary>
-        /// The plain object behind a stand-in, or null for any other object.
-        /// </summary>
-        public static object TargetOf(object aObject)
-        {
-            StandIn lProxy = RemotingServices.IsTransparentProxy(aObject) ? RemotingServices.GetRealProxy(aObject) as StandIn : null;
-            return lProxy == null ? null : lProxy.mTarget;
-        }
-
         private StandIn(object aTarget, Type aType, Type[] aMoreTypes) : base(aType)
         {
             mTarget = aTarget;

@@ -35,7 +35,6 @@ namespace VsServices
             Add(typeof(SVsUIShell), StandIn.Of<IVsUIShell>(UIShell));
             Add(typeof(SVsOutputWindow), StandIn.Of<IVsOutputWindow>(OutputWindow));
             Add(typeof(IVsMonitorSelection), StandIn.Of<IVsMonitorSelection>(Selection));
-            Add(typeof(SVsShellMonitorSelection), GetService(typeof(IVsMonitorSelection)));
             Add(typeof(IOleServiceProvider), this);
         }
 

@@ -82,11 +82,6 @@ namespace VsServices
             return VSConstants.S_OK;
         }
 
-        public int UnregisterProjectType(uint aCookie)
-        {
-            return VSConstants.S_OK;
-        }
-
         public int CreateProject(ref Guid aType, string aMoniker, string aLocation, string aName, uint aFlags, ref Guid aIid, out IntPtr aProject)
         {
             aProject = IntPtr.Zero;
@@ -191,26 +186,6 @@ namespace VsServices
             }
             return VSConstants.S_OK;
         }
-
-        public int GetSolutionInfo(out string aDirectory, out string aFile, out string aUserOptions)
-        {
-            aDirectory = Path.GetDirectoryName(FileName) + Path.DirectorySeparatorChar;
-            aFile = FileName;
-            aUserOptions = Path.ChangeExtension(FileName, ".suo");
-            return VSConstants.S_OK;
-        }
-
-        public int GetProperty(int aProperty, out object aValue)
-        {
-            switch ((__VSPROPID)aProperty)
-            {
-                case __VSPROPID.VSPROPID_SolutionDirectory: aValue = Path.GetDirectoryName(FileName) + Path.DirectorySeparatorChar; break;
-                case __VSPROPID.VSPROPID_SolutionFileName: aValue = FileName; break;
-                case __VSPROPID.VSPROPID_IsSolutionOpen: aValue = true; break;
-                default: aValue = null; return VSConstants.E_NOTIMPL;
-            }
-            return VSConstants.S_OK;
-        }
         #endregion
 
         #region EnvDTE Solution, Projects, SolutionBuild
@@ -234,7 +209,6 @@ namespace VsServices
         public IEnumerator GetEnumerator() { return ProjectList().GetEnumerator(); }
         public string get_FullName() { return FileName; }
         public string get_FileName() { return FileName; }
-        public bool get_IsOpen() { return true; }
         public DTE get_DTE() { return Dte; }
         public SolutionBuild get_SolutionBuild() { return StandIn.Of<SolutionBuild>(this); }
         public SolutionConfigurations get_SolutionConfigurations() { return StandIn.Of<SolutionConfigurations>(Configurations); }
@@ -269,18 +243,6 @@ namespace VsServices
                 aItems[aFetched++] = Items[mNext++];
             }
             return aFetched == aCount ? VSConstants.S_OK : VSConstants.S_FALSE;
-        }
-
-        public int Reset()
-        {
-            mNext = 0;
-            return VSConstants.S_OK;
-        }
-
-        public int Skip(uint aCount)
-        {
-            mNext += (int)aCount;
-            return VSConstants.S_OK;
         }
     }
 
@@ -400,7 +362,6 @@ namespace VsServices
                 case __VSHPROPID.VSHPROPID_ExtObject: aValue = Project; break;
                 case __VSHPROPID.VSHPROPID_Name:
                 case __VSHPROPID.VSHPROPID_Caption: aValue = get_Name(); break;
-                case __VSHPROPID.VSHPROPID_ProjectDir: aValue = Path.GetDirectoryName(FullName); break;
                 default: aValue = null; return VSConstants.DISP_E_MEMBERNOTFOUND;
             }
             return VSConstants.S_OK;

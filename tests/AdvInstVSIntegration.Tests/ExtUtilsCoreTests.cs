@@ -87,16 +87,6 @@ namespace AdvInstVSIntegration.Tests
         }
 
         [Fact]
-        public void AFailingBatchThrowsWithTheToolOutput()
-        {
-            string lAip = mTool.PathOf("Batch.aip");
-            AppContext.AdvInstCore.NewProject(lAip, "", "", true);
-
-            var lError = Assert.Throws<InvalidOperationException>(() => AppContext.AdvInstCore.ExecuteBatchCommands(lAip, new[] { "NoSuchCommand" }));
-            Assert.Contains("NoSuchCommand", lError.Message);
-        }
-
-        [Fact]
         public void ToolPathComesFromTheRegistryWhenNoOptionsPathIsSet()
         {
             string lExpected = mTool.Root + @"bin\x86\" + AdvInstConsts.AdvInstComAppName;

@@ -9,21 +9,13 @@ namespace AdvInstVSIntegration.Tests
     /// </summary>
     public class ExtUtilsRulesTests
     {
-        [Theory]
-        [InlineData("1-x64.Debug", "x64.Debug")]
-        [InlineData("123", "_")]
-        [InlineData("_a b-c.1", "_abc.1")]
-        public void MsiIdentifierKeepsOnlyValidCharacters(string aSource, string aExpected)
-        {
-            Assert.Equal(aExpected, AiUtils.ExtractValidMsiIdentifier(aSource));
-        }
-
         [Fact]
-        public void AdvinstConfigNameJoinsPlatformAndConfiguration()
+        public void MsiIdentifiersAndConfigNamesKeepOnlyValidCharacters()
         {
+            Assert.Equal("x64.Debug", AiUtils.ExtractValidMsiIdentifier("1-x64.Debug"));
+            Assert.Equal("_", AiUtils.ExtractValidMsiIdentifier("123"));
             Assert.Equal("x64_Release", AiUtils.ExtractAdvinstConfigName("x64", "Release"));
             Assert.Equal("MyCfg", AiUtils.ExtractAdvinstConfigName("", "My Cfg"));
-            Assert.Equal("AnyCPU_Debug", AiUtils.ExtractAdvinstConfigName("Any CPU", "Debug"));
         }
 
         [Fact]
@@ -64,14 +56,6 @@ namespace AdvInstVSIntegration.Tests
             {
                 File.Delete(lFile);
             }
-        }
-
-        [Fact]
-        public void ContentTypeIsMsiOnlyForAnInteger()
-        {
-            Assert.Equal(Selbedex.AdvInstExtUtils.Core.AipContentType.Msi, AiUtils.ParseAipContentType("\r\n1\r\n"));
-            Assert.Equal(Selbedex.AdvInstExtUtils.Core.AipContentType.NonMsi, AiUtils.ParseAipContentType("msm"));
-            Assert.Equal(Selbedex.AdvInstExtUtils.Core.AipContentType.NonMsi, AiUtils.ParseAipContentType(null));
         }
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.Project;
 using Microsoft.VisualStudio.Project.AdvInstVSIntegration;
 using Microsoft.VisualStudio.Shell.Interop;
 using Selbedex.AdvInstVSIntegration;
@@ -26,10 +25,9 @@ namespace AdvInstVSIntegration.Tests
             IVsBuildPropertyStorage lStorage = lProject;
             lStorage.SetPropertyValue("OutputPath", "All", 0, @"bin\All");
 
-            ConfigProvider lProvider = new ConfigProvider(lProject);
-            lProvider.AddCfgsOfCfgName("All", null, 0);
+            // the property group written for "All" makes it a configuration of the project's own provider
             IVsCfg lConfig;
-            lProvider.GetCfgOfName("All", "", out lConfig);
+            lProject.ConfigProvider.GetCfgOfName("All", "", out lConfig);
 
             using (AdvInstGeneralPropertyPage lPage = new AdvInstGeneralPropertyPage())
             {

@@ -843,7 +843,15 @@ namespace Selbedex.AdvInstVSIntegration
             AdvInstProjectFileNode fileNode = e.Child as AdvInstProjectFileNode;
             if (null != fileNode)
             {
-                fileNode.UpdateBuildConfigs();
+                // An aip the tool cannot read (one missing on disk, say) must not stop the project loading.
+                try
+                {
+                    fileNode.UpdateBuildConfigs();
+                }
+                catch (InvalidOperationException ex)
+                {
+                    AdvInstLogger.Error(ex.Message, ex.StackTrace);
+                }
             }
         }
 

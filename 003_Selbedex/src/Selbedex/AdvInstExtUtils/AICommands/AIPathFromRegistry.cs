@@ -54,13 +54,13 @@ namespace Selbedex.AdvInstExtUtils.AICommands
 
         /// <summary>
         /// The root of the version that saved the aip (its DOCUMENT version attribute) when that
-        /// version is installed, else the extension's root.
+        /// version is installed, else the root the tool commands use (options folder, then registry).
         /// </summary>
         public static string GetRootPathBasedOnAip(string aAipPath)
         {
             string lVersion = ReadAipVersion(aAipPath);
             string lRoot = string.IsNullOrEmpty(lVersion) ? null : ReadInstallRoot(AdvInstRegConsts.AiPathRegistry + lVersion);
-            return lRoot ?? Instance.AiInstallRootPath;
+            return lRoot ?? AICmndBase.AiInstallRootPath;
         }
 
         public static string GetComPathBasedOnAip(string aAipPath)

@@ -10,6 +10,25 @@ using System.Windows.Controls;
 
 namespace Selbedex.AdvInstProjectEditor.Model
 {
+	public class FileInfoBase
+	{
+		public string ProjectName { get; set; }
+		public string ProjectOutputGroup { get; set; }
+	
+
+		public string SourcePath { get; set; }
+
+		public string ProjectId { get; set; }
+
+		public FileInfoBase(string aProjId = "", string aOutputGroup ="", string aProjName = "", string aSrcPath = "")
+		{
+			ProjectId = aProjId;
+			ProjectOutputGroup = aOutputGroup;
+			ProjectName = aProjName;
+			SourcePath = aSrcPath;
+		}
+	}
+
 	/// <summary>
 	/// Shares its name with System.IO.FileInfo, which is why that type is fully qualified below.
 	/// </summary>
