@@ -130,9 +130,11 @@ namespace Microsoft.VisualStudio.Project
     public virtual int UnadviseCfgProviderEvents(uint aCookie) { mSinks.Remove(aCookie); return VSConstants.S_OK; }
   }
 
-  // One configuration; its properties live in its property group of the project file.
-  public class ProjectConfig : IVsCfg
+  // One configuration; its properties live in its property group of the project file. It builds through the project's BuildAsync.
+  public class ProjectConfig : IVsProjectCfg2
   {
+    private BuildableProjectConfig mBuildable;
+
     internal ProjectConfig(ProjectNode aProject, string aConfigName) { ProjectMgr = aProject; ConfigName = aConfigName; }
 
     public ProjectNode ProjectMgr { get; private set; }
@@ -149,5 +151,84 @@ namespace Microsoft.VisualStudio.Project
     public int get_IsDebugOnly(out int aDebug) { aDebug = 0; return VSConstants.S_OK; }
 
     public int get_IsReleaseOnly(out int aRelease) { aRelease = 0; return VSConstants.S_OK; }
+
+    public int get_BuildableProjectCfg(out IVsBuildableProjectCfg aBuildable)
+    {
+      aBuildable = mBuildable ?? (mBuildable = new BuildableProjectConfig(this));
+      return VSConstants.S_OK;
+    }
+
+    public int get_CanonicalName(out string aName) { aName = ConfigName; return VSConstants.S_OK; }
+
+    public int get_ProjectCfgProvider(out IVsProjectCfgProvider aProvider) { aProvider = null; return VSConstants.E_NOTIMPL; }
+    public int get_Platform(out Guid aPlatform) { aPlatform = Guid.Empty; return VSConstants.E_NOTIMPL; }
+    public int get_IsPackaged(out int aPackaged) { aPackaged = 0; return VSConstants.S_OK; }
+    public int get_IsSpecifyingOutputSupported(out int aSupported) { aSupported = 0; return VSConstants.S_OK; }
+    public int get_TargetCodePage(out uint aCodePage) { aCodePage = 0; return VSConstants.E_NOTIMPL; }
+    public int get_UpdateSequenceNumber(OLE.Interop.ULARGE_INTEGER[] aNumber) => VSConstants.E_NOTIMPL;
+    public int get_RootURL(out string aUrl) { aUrl = null; return VSConstants.E_NOTIMPL; }
+    public int EnumOutputs(out IVsEnumOutputs aOutputs) { aOutputs = null; return VSConstants.E_NOTIMPL; }
+    public int OpenOutput(string aName, out IVsOutput aOutput) { aOutput = null; return VSConstants.E_NOTIMPL; }
+    public int get_CfgType(ref Guid aIid, out IntPtr aCfg) { aCfg = IntPtr.Zero; return VSConstants.E_NOTIMPL; }
+    public int get_OutputGroups(uint aCount, IVsOutputGroup[] aGroups, uint[] aActual) => VSConstants.E_NOTIMPL;
+    public int OpenOutputGroup(string aName, out IVsOutputGroup aGroup) { aGroup = null; return VSConstants.E_NOTIMPL; }
+    public int OutputsRequireAppRoot(out int aRequire) { aRequire = 0; return VSConstants.S_OK; }
+    public int get_VirtualRoot(out string aRoot) { aRoot = null; return VSConstants.E_NOTIMPL; }
+    public int get_IsPrivate(out int aPrivate) { aPrivate = 0; return VSConstants.S_OK; }
+  }
+
+  // Builds its configuration (no clean, no up-to-date check), telling the advised callbacks when the build begins and how it ended.
+  internal class BuildableProjectConfig : IVsBuildableProjectCfg
+  {
+    private readonly ProjectConfig mConfig;
+    private readonly Dictionary<uint, IVsBuildStatusCallback> mCallbacks = new Dictionary<uint, IVsBuildStatusCallback>();
+    private uint mNextCookie;
+
+    internal BuildableProjectConfig(ProjectConfig aConfig) { mConfig = aConfig; }
+
+    public int get_ProjectCfg(out IVsProjectCfg aConfig) { aConfig = mConfig; return VSConstants.S_OK; }
+
+    public int AdviseBuildStatusCallback(IVsBuildStatusCallback aCallback, out uint aCookie)
+    {
+      aCookie = ++mNextCookie;
+      mCallbacks[aCookie] = aCallback;
+      return VSConstants.S_OK;
+    }
+
+    public int UnadviseBuildStatusCallback(uint aCookie) { mCallbacks.Remove(aCookie); return VSConstants.S_OK; }
+
+    public int StartBuild(IVsOutputWindowPane aOutput, uint aOptions)
+    {
+      int lContinue = 1;
+      foreach (IVsBuildStatusCallback lCallback in mCallbacks.Values.ToList())
+        lCallback.BuildBegin(ref lContinue);
+      mConfig.ProjectMgr.BuildAsync(aOptions, mConfig.ConfigName, aOutput, null, (aResult, aTarget) =>
+      {
+        foreach (IVsBuildStatusCallback lCallback in mCallbacks.Values.ToList())
+          lCallback.BuildEnd(aResult == MSBuildResult.Successful ? 1 : 0);
+      });
+      return VSConstants.S_OK;
+    }
+
+    // Answers whether the operation is supported; it is always ready.
+    private static int QueryStart(bool aSupported, int[] aSupportedOut, int[] aReady)
+    {
+      if (aSupportedOut != null)
+        aSupportedOut[0] = aSupported ? 1 : 0;
+      if (aReady != null)
+        aReady[0] = 1;
+      return VSConstants.S_OK;
+    }
+
+    public int QueryStartBuild(uint aOptions, int[] aSupported, int[] aReady) => QueryStart(true, aSupported, aReady);
+    public int QueryStartClean(uint aOptions, int[] aSupported, int[] aReady) => QueryStart(false, aSupported, aReady);
+    public int QueryStartUpToDateCheck(uint aOptions, int[] aSupported, int[] aReady) => QueryStart(false, aSupported, aReady);
+    public int StartClean(IVsOutputWindowPane aOutput, uint aOptions) => VSConstants.E_NOTIMPL;
+    public int StartUpToDateCheck(IVsOutputWindowPane aOutput, uint aOptions) => VSConstants.E_NOTIMPL;
+
+    // The build runs to its end within StartBuild.
+    public int QueryStatus(out int aDone) { aDone = 1; return VSConstants.S_OK; }
+    public int Stop(int aSync) => VSConstants.S_OK;
+    public int Wait(uint aMilliseconds, int aTickWhenMessageQNotEmpty) => VSConstants.S_OK;
   }
 }

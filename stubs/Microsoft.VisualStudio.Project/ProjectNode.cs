@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Microsoft.Build.Framework;
@@ -29,9 +30,10 @@ namespace Microsoft.VisualStudio.Project
   /// <summary>
   /// The root of a project hierarchy. The project file is kept as XML: its items are the nodes, its
   /// property groups conditioned on $(Configuration) the configurations. MSBuild's own project
-  /// (BuildProject) is made only when asked for.
+  /// (BuildProject) is taken from MSBuild's global collection, or made, only when asked for.
   /// </summary>
-  public abstract class ProjectNode : HierarchyNode, IVsUIHierarchy, IVsProject, IOleCommandTarget, IVsGetCfgProvider, IVsBuildPropertyStorage
+  public abstract class ProjectNode : HierarchyNode, IVsUIHierarchy, IVsProject, IOleCommandTarget, IVsGetCfgProvider, IVsBuildPropertyStorage,
+    IPersistFileFormat, IVsPersistHierarchyItem
   {
     public enum ImageName { Reference, DanglingReference }
 
@@ -65,7 +67,8 @@ namespace Microsoft.VisualStudio.Project
     public TokenProcessor FileTemplateProcessor { get; private set; }
     public ImageHandler ImageHandler => mImageHandler ?? (mImageHandler = new ImageHandler());
     public ConfigProvider ConfigProvider => mConfigProvider ?? (mConfigProvider = CreateConfigProvider());
-    public MSBuild.Project BuildProject => mBuildProject ?? (mBuildProject = new MSBuild.Project(FileName));
+    public MSBuild.Project BuildProject => mBuildProject ?? (mBuildProject = MSBuild.ProjectCollection.GlobalProjectCollection.GetLoadedProjects(FileName).FirstOrDefault()
+      ?? new MSBuild.Project(FileName));
     #endregion
 
     #region Loading and saving
@@ -90,7 +93,8 @@ namespace Microsoft.VisualStudio.Project
       if ((aFlags & (uint)__VSCREATEPROJFLAGS.CPF_CLONEFILE) != 0)
       {
         lTemplate = aFileName;
-        aFileName = Path.Combine(aLocation, Path.HasExtension(aName) ? aName : aName + Path.GetExtension(lTemplate));
+        string lExtension = Path.GetExtension(lTemplate);
+        aFileName = Path.Combine(aLocation, aName.EndsWith(lExtension, StringComparison.OrdinalIgnoreCase) ? aName : aName + lExtension);
         Directory.CreateDirectory(aLocation);
         File.Copy(lTemplate, aFileName, true);
         IsNewProject = true;
@@ -352,8 +356,20 @@ namespace Microsoft.VisualStudio.Project
     public int QueryStatusCommand(uint aItemId, ref Guid aCmdGroup, uint aCount, OLECMD[] aCmds, IntPtr aCmdText)
       => QueryStatusFor(NodeFromItemId(aItemId) ?? this, aCmdGroup, aCount, aCmds, aCmdText);
 
+    // A double-click or Enter on a file in Solution Explorer opens it and shows its window.
     public int ExecCommand(uint aItemId, ref Guid aCmdGroup, uint aCmdId, uint aCmdExecOpt, IntPtr aIn, IntPtr aOut)
-      => (NodeFromItemId(aItemId) ?? this).ExecCommandOnNodeFor(aCmdGroup, aCmdId, aCmdExecOpt, aIn, aOut);
+    {
+      HierarchyNode lNode = NodeFromItemId(aItemId) ?? this;
+      if (lNode is FileNode && aCmdGroup == VSConstants.GUID_VsUIHierarchyWindowCmds
+          && (aCmdId == (uint)VSConstants.VsUIHierarchyWindowCmdIds.UIHWCMDID_DoubleClick || aCmdId == (uint)VSConstants.VsUIHierarchyWindowCmdIds.UIHWCMDID_EnterKey))
+      {
+        Guid lView = VSConstants.LOGVIEWID_Primary;
+        IVsWindowFrame lFrame;
+        int lHr = OpenItem(lNode.ID, ref lView, IntPtr.Zero, out lFrame);
+        return ErrorHandler.Failed(lHr) || lFrame == null ? lHr : lFrame.Show();
+      }
+      return lNode.ExecCommandOnNodeFor(aCmdGroup, aCmdId, aCmdExecOpt, aIn, aOut);
+    }
     #endregion
 
     #region Build
@@ -488,6 +504,39 @@ namespace Microsoft.VisualStudio.Project
       ProjectElement lItem = NodeFromItemId(aItemId)?.ItemNode;
       lItem?.SetMetadata(aName, aValue);
       return lItem == null ? VSConstants.E_INVALIDARG : VSConstants.S_OK;
+    }
+    #endregion
+
+    #region IPersistFileFormat, IVsPersistHierarchyItem (the project file saves through Save, an item through its document data)
+    public int GetClassID(out Guid aClassId) { aClassId = ProjectGuid; return VSConstants.S_OK; }
+
+    public int IsDirty(out int aDirty) { aDirty = IsProjectFileDirty ? 1 : 0; return VSConstants.S_OK; }
+
+    public int InitNew(uint aFormatIndex) => VSConstants.S_OK;
+
+    // The factory loads the project; it is not loaded again through here.
+    public int Load(string aFileName, uint aMode, int aReadOnly) => VSConstants.E_NOTIMPL;
+
+    public int SaveCompleted(string aFileName) => VSConstants.S_OK;
+
+    public int GetCurFile(out string aFileName, out uint aFormatIndex) { aFileName = FileName; aFormatIndex = 0; return VSConstants.S_OK; }
+
+    public int GetFormatList(out string aFormatList) { aFormatList = null; return VSConstants.E_NOTIMPL; }
+
+    public int IsItemDirty(uint aItemId, IntPtr aDocData, out int aDirty)
+    {
+      if (aItemId == VSConstants.VSITEMID_ROOT)
+        return IsDirty(out aDirty);
+      return ((IVsPersistDocData)Marshal.GetObjectForIUnknown(aDocData)).IsDocDataDirty(out aDirty);
+    }
+
+    public int SaveItem(VSSAVEFLAGS aSaveFlags, string aSilentSaveAsName, uint aItemId, IntPtr aDocData, out int aCanceled)
+    {
+      aCanceled = 0;
+      if (aItemId == VSConstants.VSITEMID_ROOT)
+        return Save(aSilentSaveAsName, 1, 0);
+      string lNewName;
+      return ((IVsPersistDocData)Marshal.GetObjectForIUnknown(aDocData)).SaveDocData(aSaveFlags, out lNewName, out aCanceled);
     }
     #endregion
   }

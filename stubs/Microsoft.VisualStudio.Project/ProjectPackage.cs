@@ -1,7 +1,9 @@
 // Stand-in for the MPF project framework: the package (own site and services), project factory, solution listeners.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.ComponentModel.Design;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell;
@@ -19,6 +21,7 @@ namespace Microsoft.VisualStudio.Project
     private OleMenuCommandService mCommandService;
     private readonly Dictionary<Type, object> mServices = new Dictionary<Type, object>();
     private readonly Dictionary<Type, DialogPage> mDialogPages = new Dictionary<Type, DialogPage>();
+    private PageContainer mPageContainer;
     private readonly List<SolutionListener> mSolutionListeners = new List<SolutionListener>();
 
     public abstract string ProductUserContext { get; }
@@ -74,13 +77,30 @@ namespace Microsoft.VisualStudio.Project
 
     public void RemoveService(Type aServiceType, bool aPromote) { RemoveService(aServiceType); }
 
-    // The options page of the type, made on first use and kept.
+    // The options page of the type, made on first use, sited with the package's services, loaded from its saved settings and kept.
     protected DialogPage GetDialogPage(Type aDialogPageType)
     {
       DialogPage lPage;
       if (!mDialogPages.TryGetValue(aDialogPageType, out lPage))
+      {
         mDialogPages[aDialogPageType] = lPage = (DialogPage)Activator.CreateInstance(aDialogPageType);
+        (mPageContainer ?? (mPageContainer = new PageContainer(this))).Add(lPage);
+        lPage.LoadSettingsFromStorage();
+      }
       return lPage;
+    }
+
+    // The options pages that the package's ProvideOptionPage attributes name.
+    private IEnumerable<ProvideOptionPageAttribute> OptionPages => GetType().GetCustomAttributes(typeof(ProvideOptionPageAttribute), true).Cast<ProvideOptionPageAttribute>();
+
+    // Sites the options pages: a page asks the package for its services.
+    private class PageContainer : Container
+    {
+      private readonly ProjectPackage mPackage;
+
+      public PageContainer(ProjectPackage aPackage) { mPackage = aPackage; }
+
+      protected override object GetService(Type aServiceType) => base.GetService(aServiceType) ?? mPackage.GetService(aServiceType);
     }
 
     protected void RegisterProjectFactory(IVsProjectFactory aFactory)
@@ -124,13 +144,29 @@ namespace Microsoft.VisualStudio.Project
       return VSConstants.S_OK;
     }
 
-    public int GetAutomationObject(string aPropName, out object aAutomation) { aAutomation = null; return VSConstants.E_NOTIMPL; }
+    // "<category>.<page>" of an options page gives the page's automation object (what DTE.Properties[category, page] reads).
+    public int GetAutomationObject(string aPropName, out object aAutomation)
+    {
+      ProvideOptionPageAttribute lOption = OptionPages.FirstOrDefault(o => o.CategoryName + "." + o.PageName == aPropName);
+      aAutomation = lOption == null ? null : GetDialogPage(lOption.PageType).AutomationObject;
+      return lOption == null ? VSConstants.E_NOTIMPL : VSConstants.S_OK;
+    }
 
     public int CreateTool(ref Guid aPersistenceSlot) => VSConstants.E_NOTIMPL;
 
     public int ResetDefaults(uint aFlags) => VSConstants.S_OK;
 
-    public int GetPropertyPage(ref Guid aPage, VSPROPSHEETPAGE[] aInfo) => VSConstants.E_NOTIMPL;
+    // The window of the options page whose GUID is asked for.
+    public int GetPropertyPage(ref Guid aPage, VSPROPSHEETPAGE[] aInfo)
+    {
+      Guid lPage = aPage;
+      ProvideOptionPageAttribute lOption = OptionPages.FirstOrDefault(o => o.PageType.GUID == lPage);
+      if (lOption == null || aInfo == null || aInfo.Length == 0)
+        return VSConstants.E_INVALIDARG;
+      aInfo[0].dwSize = (uint)Marshal.SizeOf(typeof(VSPROPSHEETPAGE));
+      aInfo[0].hwndDlg = ((System.Windows.Forms.IWin32Window)GetDialogPage(lOption.PageType)).Handle;
+      return VSConstants.S_OK;
+    }
     #endregion
   }
 

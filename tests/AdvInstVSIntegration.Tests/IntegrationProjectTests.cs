@@ -39,12 +39,16 @@ namespace AdvInstVSIntegration.Tests
             File.WriteAllText(lFile, "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">" +
                 "<PropertyGroup><Configuration Condition=\" '$(Configuration)' == '' \">All</Configuration></PropertyGroup><ItemGroup>" +
                 string.Concat(aItems.Select(i => "<Content Include=\"" + i + "\" />")) + aMore + "</ItemGroup></Project>");
+            return Load(aSite, lFile);
+        }
 
+        public static AdvInstProjectNode Load(VsSite aSite, string aFile)
+        {
             AdvInstProjectNode lProject = new AdvInstProjectNode(null);
             lProject.SetSite(aSite);
             Guid lIid = Guid.Empty;
             int lCanceled;
-            lProject.Load(lFile, aFolder, "Setup", (uint)__VSCREATEPROJFLAGS.CPF_OPENFILE, ref lIid, out lCanceled);
+            lProject.Load(aFile, Path.GetDirectoryName(aFile), Path.GetFileNameWithoutExtension(aFile), (uint)__VSCREATEPROJFLAGS.CPF_OPENFILE, ref lIid, out lCanceled);
             return lProject;
         }
 
@@ -199,17 +203,19 @@ namespace AdvInstVSIntegration.Tests
         }
 
         [Fact]
-        public void ImportOnSolutionOpenSkipsAVdprojAlreadyImported()
+        public void ImportOnSolutionOpenSkipsAVdprojImportedAndSaved()
         {
             string lFolder = IntegrationHost.NewFolder(mTool);
             VsSite lSite = new VsSite(Path.Combine(lFolder, "S.sln"));
             VsProject lVdproj = new VsProject(lSite.Solution, Path.Combine(lFolder, "Old.vdproj"), AdvInstProjectOutputsManager.kVdprojProjectType);
             lSite.Solution.Unloaded.Add(lVdproj.Hierarchy);
             AdvInstProjectNode lProject = IntegrationHost.Open(lSite, lFolder, new string[0]);
-            lSite.Solution.Loaded.Add(lProject);
             lProject.SetPropertyValue(AdvInstImporter.kImportedProjectPropertyName, null, (uint)_PersistStorageType.PST_PROJECT_FILE, lVdproj.Id.ToString("B"));
+            int lCanceled;
+            ((IVsPersistHierarchyItem)lProject).SaveItem(VSSAVEFLAGS.VSSAVE_Save, null, VSConstants.VSITEMID_ROOT, IntPtr.Zero, out lCanceled);
+            lSite.Solution.Loaded.Add(IntegrationHost.Load(lSite, lProject.FileName));
 
-            // nothing left to offer: no import dialog
+            // the solution opened again: nothing left to offer, no import dialog
             Assert.Equal(VSConstants.S_OK, new AdvInstVdprojImporter(lSite).Import());
         }
 
