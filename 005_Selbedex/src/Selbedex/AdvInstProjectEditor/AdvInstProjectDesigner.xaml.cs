@@ -30,6 +30,7 @@ namespace Selbedex.AdvInstProjectEditor.View.ProjectDesigner
 
     internal IContentModified ContentChangeAnnounce
     {
+      get { return AipContentChangeAnnounce; }
       set { AipContentChangeAnnounce = value; }
     }
 

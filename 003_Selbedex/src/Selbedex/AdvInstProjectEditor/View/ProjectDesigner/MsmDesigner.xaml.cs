@@ -28,7 +28,7 @@ namespace Selbedex.AdvInstProjectEditor.View.ProjectDesigner
         {
             try
             {
-                mFileNode.EditInAI(null, false);
+                mFileNode.EditInAI(null, true);
             }
             catch (Exception ex)
             {

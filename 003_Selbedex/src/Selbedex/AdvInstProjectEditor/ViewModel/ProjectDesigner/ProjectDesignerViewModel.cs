@@ -71,7 +71,10 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner
         {
             try
             {
-                mFileNode.EditInAI(CurrentView, true);
+                // The edits are in the aip once written: the document is no longer modified.
+                mFileNode.UpdateAipFile();
+                mView.ContentChangeAnnounce.Modified = false;
+                mFileNode.EditInAI(CurrentView, false);
             }
             catch(Exception ex)
             {
