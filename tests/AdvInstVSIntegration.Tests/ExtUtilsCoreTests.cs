@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Linq;
+using Microsoft.Win32;
 using Selbedex.AdvInstExtUtils;
 using Selbedex.AdvInstExtUtils.AICommands;
 using Selbedex.AdvInstExtUtils.Core;
@@ -97,6 +98,30 @@ namespace AdvInstVSIntegration.Tests
             string lAip = mTool.PathOf("Path.aip");
             AppContext.AdvInstCore.NewProject(lAip, "", "", true);
             Assert.Equal(lExpected, AIPathFromRegistry.GetComPathBasedOnAip(lAip));
+
+            // a root set without its closing separator gives the same paths
+            using (RegistryKey lKey = Registry.CurrentUser.CreateSubKey(AdvInstRegConsts.ExtensionVsPathRegistry.TrimEnd('\\')))
+            {
+                lKey.SetValue("InstallRoot", mTool.Root.TrimEnd(Path.DirectorySeparatorChar));
+                try
+                {
+                    Assert.Equal(lExpected, AICmndBase.AiComPath);
+                    Assert.Equal(lExpected, AIPathFromRegistry.GetComPathBasedOnAip(lAip));
+                }
+                finally
+                {
+                    lKey.SetValue("InstallRoot", mTool.Root);
+                }
+            }
+        }
+
+        [Fact]
+        public void ACommandRunWithoutItsOutputStillRunsTheTool()
+        {
+            string lAip = mTool.PathOf("Quiet.aip");
+            new Execute(string.Format("/NewProject \"{0}\"", lAip), AICmndBase.ApplicationType.Com, true).RunProcessAndWait();
+
+            Assert.True(AiUtils.IsValidAip(lAip));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Selbedex.AdvInstExtUtils;
 using Xunit;
@@ -37,6 +38,14 @@ namespace AdvInstVSIntegration.Tests
         {
             Assert.Equal("ab", AiOutputTools.TrimWarnings("a<WARNING>x</WARNING>b<WARNING>not saved"));
             Assert.Equal("a\r\nb", AiOutputTools.TrimWarnings("<WARNING>w</WARNING>a\r\n<WARNING></WARNING>b"));
+        }
+
+        [Fact]
+        public void AFileUriGivesItsFileWithEveryEscapeDecoded()
+        {
+            string lPath = Path.Combine(Path.GetTempPath(), "Caf\u00e9 Setup", "a#1.txt");
+            Assert.Equal(lPath, new Uri(lPath).ToFileInfo().FullName);
+            Assert.Null(new Uri("http://host/a.txt").ToFileInfo());
         }
 
         [Fact]

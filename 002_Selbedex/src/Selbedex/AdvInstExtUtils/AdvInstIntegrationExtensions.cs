@@ -12,11 +12,8 @@ namespace Selbedex.AdvInstExtUtils
                 return null;
             }
 
-            string absolutePath = aUri.AbsolutePath;
-
-            absolutePath = absolutePath.Replace('/', System.IO.Path.DirectorySeparatorChar);
-            // Only the encoded space is decoded; any other percent escape stays as it is.
-            absolutePath = absolutePath.Replace("%20", " ");
+            // LocalPath decodes every escape and keeps the host of a network share.
+            string absolutePath = aUri.LocalPath;
 
             return new System.IO.FileInfo(absolutePath);
         }

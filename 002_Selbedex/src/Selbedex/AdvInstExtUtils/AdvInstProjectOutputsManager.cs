@@ -180,26 +180,27 @@ namespace Selbedex.AdvInstExtUtils
                 {
                     // The completion callback can run while other code uses the sets. The lock
                     // serializes this rebuild, which clears both sets and refills them from the
-                    // tool's list.
-                    Monitor.Enter(kInitOutputsLock);
-                    OutputsToAdd.Clear();
-                    OutputsToRemove.Clear();
-                    XDocument lXmlDoc = XDocument.Parse(listCommand.Output);
-
-                    // The expected output shape is <VsProjects><Project ProjectGuid="..."
-                    // OutputGroup="..."/>...</VsProjects>.
-                    foreach (XElement lProj in lXmlDoc.Element("VsProjects").Elements("Project"))
+                    // tool's list, and is released even when the output or a project lookup throws.
+                    lock (kInitOutputsLock)
                     {
-                        XAttribute lAttrGuid = lProj.Attribute("ProjectGuid");
-                        XAttribute lAttrOutput = lProj.Attribute("OutputGroup");
+                        OutputsToAdd.Clear();
+                        OutputsToRemove.Clear();
+                        XDocument lXmlDoc = XDocument.Parse(listCommand.Output);
 
-                        // A missing ProjectGuid attribute becomes Guid.Empty and a missing
-                        // OutputGroup becomes an empty string. Both are passed on as is.
-                        AddOutputGroupToAip((lAttrGuid != null) ? (new Guid(lAttrGuid.Value)) : (Guid.Empty),
-                                            (lAttrOutput != null) ? lAttrOutput.Value : string.Empty
-                                            );
+                        // The expected output shape is <VsProjects><Project ProjectGuid="..."
+                        // OutputGroup="..."/>...</VsProjects>.
+                        foreach (XElement lProj in lXmlDoc.Element("VsProjects").Elements("Project"))
+                        {
+                            XAttribute lAttrGuid = lProj.Attribute("ProjectGuid");
+                            XAttribute lAttrOutput = lProj.Attribute("OutputGroup");
+
+                            // A missing ProjectGuid attribute becomes Guid.Empty and a missing
+                            // OutputGroup becomes an empty string. Both are passed on as is.
+                            AddOutputGroupToAip((lAttrGuid != null) ? (new Guid(lAttrGuid.Value)) : (Guid.Empty),
+                                                (lAttrOutput != null) ? lAttrOutput.Value : string.Empty
+                                                );
+                        }
                     }
-                    Monitor.Exit(kInitOutputsLock);
                 };
                 listCommand.Start();
                 
@@ -559,10 +560,14 @@ namespace Selbedex.AdvInstExtUtils
             string lProjectsInfo = string.Empty;
             foreach (Project lProject in AdvInstAutomationUtil.GetAllProjects(AutomationDTE))
             {
+                //projects without configuration manager (ex: SetupProjects) have no outputs to list
+                if (lProject.ConfigurationManager == null)
+                    continue;
+
                 lProjectsInfo += "Project: " + lProject.Name + "\n";
                 Configuration lConfig = lProject.ConfigurationManager.ActiveConfiguration;
                 
-                lProjectsInfo += "\tPrimary Output: " + GetPrimaryOutput(lProject, lConfig.ConfigurationName, lConfig.PlatformName)[0] + "\n";
+                lProjectsInfo += "\tPrimary Output: " + GetPrimaryOutput(lProject, lConfig.ConfigurationName, lConfig.PlatformName).FirstOrDefault() + "\n";
 
                 foreach (OutputGroup lOutput in lConfig.OutputGroups)
                 {                    

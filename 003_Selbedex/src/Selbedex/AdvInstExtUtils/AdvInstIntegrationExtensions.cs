@@ -12,9 +12,9 @@ namespace Selbedex.AdvInstExtUtils
     public static class AdvInstIntegrationExtensions
     {
         /// <summary>
-        /// Returns null for non-file URIs. Only "%20" is unescaped; other escaped characters stay
-        /// as they are.
+        /// Returns null for non-file URIs. LocalPath decodes every escape and keeps the host of a
+        /// network share.
         /// </summary>
-        public static FileInfo ToFileInfo(this Uri aUri) => aUri.Scheme.Equals("file") ? new FileInfo(aUri.AbsolutePath.Replace('/', Path.DirectorySeparatorChar).Replace("%20", " ")) : null;
+        public static FileInfo ToFileInfo(this Uri aUri) => aUri.Scheme.Equals("file") ? new FileInfo(aUri.LocalPath) : null;
     }
 }

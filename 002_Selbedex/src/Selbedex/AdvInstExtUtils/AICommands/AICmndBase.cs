@@ -58,9 +58,9 @@ namespace Selbedex.AdvInstExtUtils.AICommands
 					return aiRootPath;
 				}
 
-				// The root must end with a separator, since the parts are joined without one, e.g.
-				// "C:\AI\" gives "C:\AI\bin\x86\".
-				return string.Format("{0}{1}", aiRootPath, AiFixedSubPath);
+				// A separator is added only when the root lacks one, e.g. "C:\AI" and "C:\AI\" both
+				// give "C:\AI\bin\x86\".
+				return Path.Combine(aiRootPath, AiFixedSubPath);
 			}
 
 		}
@@ -114,9 +114,6 @@ namespace Selbedex.AdvInstExtUtils.AICommands
                 mProcess.StartInfo.UseShellExecute = false;
                 mProcess.StartInfo.FileName = appPath;
                 mProcess.StartInfo.Arguments = aCommandLine;
-                
-                // Tool output is decoded as UTF-8 whatever the console code page is.
-                mProcess.StartInfo.StandardOutputEncoding = ASCIIEncoding.UTF8;
             }
 		}
 
@@ -129,6 +126,9 @@ namespace Selbedex.AdvInstExtUtils.AICommands
             if (mProcess != null)
             {
                 mProcess.StartInfo.RedirectStandardOutput = true;
+                // Tool output is decoded as UTF-8 whatever the console code page is; an encoding
+                // is allowed only with the output redirected, so ExecuteIgnoreOutput sets none.
+                mProcess.StartInfo.StandardOutputEncoding = ASCIIEncoding.UTF8;
 
                 // One lock for all instances, so only one tool process runs at a time across the
                 // extension.

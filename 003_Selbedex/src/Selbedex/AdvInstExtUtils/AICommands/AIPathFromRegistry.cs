@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 using Microsoft.Win32;
 
@@ -81,7 +82,7 @@ namespace Selbedex.AdvInstExtUtils.AICommands
             {
                 return null;
             }
-            return aRootPath + AICmndBase.AiFixedSubPath + aAppName;
+            return Path.Combine(aRootPath, AICmndBase.AiFixedSubPath) + aAppName;
         }
 
         private static string ReadInstallRoot(string aKeyPath)
