@@ -199,6 +199,9 @@ namespace AdvInstVSIntegration.Tests
 
             var lOutput = lAip.GetReferencedOutputs().Single();
             Assert.Equal(new object[] { lApp.Id, "App", "References" }, new object[] { lOutput.ProjectGuid, lOutput.ProjectName, lOutput.OutputGroupId });
+            // a group whose name is part of one already chosen is recorded too
+            lChoose("Reference", AdvInstProjectOutputsManager.ProjectOutputChangeEventArgs.ChangeReason.ProjectOutputAdded);
+            Assert.Equal("References;Reference", lReference.ItemNode.GetMetadata("OutputsToImport"));
             Assert.Same(lAip.OutputsManager, lAip.GetProperty((int)AdvInstVshPropsSet.OutputsManager));
         }
 

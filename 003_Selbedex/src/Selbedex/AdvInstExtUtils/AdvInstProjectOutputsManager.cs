@@ -8,6 +8,7 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System.Reflection;
@@ -491,19 +492,14 @@ namespace Selbedex.AdvInstExtUtils
             {
                 if (File.Exists(r.ItemSpec))
                 {
-                    // Loads each existing reference into the current AppDomain only to read its
-                    // product attribute.
-                    object[] attributes = Assembly.LoadFrom(r.ItemSpec)
-                                                  .GetCustomAttributes(typeof(AssemblyProductAttribute), true);
+                    // The product name is read from the file's version resource, which the compiler
+                    // fills from the product attribute, so the reference is not loaded into the IDE
+                    // process and stays free for later builds to overwrite.
+                    string productName = FileVersionInfo.GetVersionInfo(r.ItemSpec).ProductName;
 
-                    if (attributes.Count() > 0)
+                    if (productName == kMsftNetProduct)
                     {
-                        AssemblyProductAttribute productAttr = attributes.ElementAt(0) as AssemblyProductAttribute;
-
-                        if (productAttr != null && productAttr.Product == kMsftNetProduct)
-                        {
-                            continue;
-                        }
+                        continue;
                     }
 
                     refPathList.Add(r.ItemSpec);

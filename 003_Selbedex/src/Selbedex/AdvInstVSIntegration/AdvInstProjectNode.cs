@@ -418,6 +418,9 @@ namespace Selbedex.AdvInstVSIntegration
                                 iter.UpdateBuildConfigs();
                             }));
                         });
+                        // A failure inside the task is logged when the task ends.
+                        task.ContinueWith(t => AdvInstLogger.Error(t.Exception.InnerException.Message, t.Exception.InnerException.StackTrace),
+                            TaskContinuationOptions.OnlyOnFaulted);
 
                     }
                 }
@@ -427,7 +430,8 @@ namespace Selbedex.AdvInstVSIntegration
                 AdvInstLogger.Error(ex.Message);
                 AdvInstLogger.Error(ex.StackTrace);
                 // task holds only the most recently started task, so only its status is logged. A
-                // failure inside a task that has already started does not reach this catch.
+                // failure inside a task that has already started does not reach this catch; the
+                // task's own continuation logs it.
                 if(task is Task)
                 {
                     AdvInstLogger.Error(task.Status.ToString());
@@ -577,6 +581,8 @@ namespace Selbedex.AdvInstVSIntegration
                             catch (Exception e)
                             {
                                 MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                                // no aip was made: the item is not added
+                                throw;
                             }
                         }
                     }

@@ -74,7 +74,8 @@ namespace Selbedex.AdvInstVSIntegration
         public void AddOutputToImport(string aOutput)
         {
             string outputsToImport = base.ItemNode.GetMetadata(OutputsToImportMetadata);
-            if (outputsToImport.Contains(aOutput))
+            // Whole names are compared, so "Output" is still added beside "PrimaryOutput".
+            if (outputsToImport.Split(new char[] { ';' }).Contains(aOutput))
                 return;
 
             // The first output is stored bare; later ones are appended, e.g. "a;b" plus "c" gives

@@ -39,7 +39,12 @@ namespace Selbedex.AdvInstVSIntegration
             try
             {
                 // *** This call actually does the streight-forward Import evaulation ***
-                Project projImports = new Project(mProjectFile);
+                // It evaluates in a collection of its own, so nothing stays loaded in the global one
+                // and a project already loaded there does not make the check throw.
+                using (ProjectCollection projCollection = new ProjectCollection())
+                {
+                    Project projImports = new Project(mProjectFile, null, null, projCollection);
+                }
             }
             catch (InvalidProjectFileException exc)
             {

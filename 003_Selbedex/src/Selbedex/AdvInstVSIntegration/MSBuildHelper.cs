@@ -25,14 +25,17 @@ namespace Selbedex.AdvInstVSIntegration
         public static BuildResult RunMSBuild(String aProjectFilename, String[] aTargets, String aConfiguration, String aPlatform, Dictionary<string, string> aGlobalProperties = null)
         {
             BuildManager bm = new BuildManager();
+            ProjectCollection projectCollection = null;
+            bool buildBegun = false;
             try
             {
                 var projectPath = aProjectFilename;
-                var projectCollection = new ProjectCollection();
+                projectCollection = new ProjectCollection();
                 var project = projectCollection.LoadProject(projectPath);
 
                 var bp = new BuildParameters(projectCollection);
                 bm.BeginBuild(bp);
+                buildBegun = true;
 
                 var props = new Dictionary<string, string>() { { "Platform", aPlatform.Replace(" ", string.Empty) }, { "Configuration", aConfiguration } };
                 if (aGlobalProperties != null)
@@ -52,8 +55,15 @@ namespace Selbedex.AdvInstVSIntegration
             }
             finally
             {
-                // EndBuild runs even on failure, so the manager's BeginBuild is always closed.
-                bm.EndBuild();
+                // EndBuild runs even on failure, so a begun build is always closed; the collection
+                // and the project loaded into it are released.
+                if (buildBegun)
+                    bm.EndBuild();
+                if (projectCollection != null)
+                {
+                    projectCollection.UnloadAllProjects();
+                    projectCollection.Dispose();
+                }
             }
         }
 

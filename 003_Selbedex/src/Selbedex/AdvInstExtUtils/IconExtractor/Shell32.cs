@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace Selbedex.AdvInstExtUtils
 {
     /// <summary>
-    /// The shell32 / user32 calls the icon helpers make.
+    /// The shell32 / user32 / gdi32 calls the icon helpers make.
     /// </summary>
     public class Shell32
     {
@@ -41,5 +41,8 @@ namespace Selbedex.AdvInstExtUtils
 
         [DllImport("user32.dll")]
         public static extern bool DestroyIcon(IntPtr hIcon);
+
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
     }
 }

@@ -139,7 +139,7 @@ namespace Selbedex.AdvInstProjectEditor.Model
 
 		/// <summary>
 		/// Builds a new image on every read. The stream is not disposed because the image uses it
-		/// as its source.
+		/// as its source; the icon and bitmap it is made from are.
 		/// </summary>
 		public BitmapImage IconSource
 		{
@@ -153,6 +153,11 @@ namespace Selbedex.AdvInstProjectEditor.Model
 
 					MemoryStream lMemoryStream = new MemoryStream();
 					lBitmapIcon.Save(lMemoryStream, System.Drawing.Imaging.ImageFormat.Png);
+					// The PNG copy is all the image needs: the bitmap and the icon made for this read
+					// are released (the shared question-mark icon stays).
+					lBitmapIcon.Dispose();
+					if (lFileIcon != SystemIcons.Question)
+						lFileIcon.Dispose();
 
 					BitmapImage lIconBitmap = new BitmapImage();
 					lIconBitmap.BeginInit();

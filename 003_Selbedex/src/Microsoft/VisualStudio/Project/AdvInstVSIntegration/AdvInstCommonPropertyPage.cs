@@ -191,6 +191,12 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 
     public virtual void Show(uint nCmdShow)
     {
+      // SW_HIDE (0) comes when the host switches to another page.
+      if (nCmdShow == 0)
+      {
+        Control.Hide();
+        return;
+      }
       Control.Visible = true;
       Control.Show();
     }

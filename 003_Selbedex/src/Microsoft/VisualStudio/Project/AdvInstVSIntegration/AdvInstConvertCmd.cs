@@ -30,8 +30,8 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
     #region Event handling
 
     /// <summary>
-    /// All exceptions, including the one for an unsupported kind, end here, so the handler never
-    /// throws into the shell.
+    /// All exceptions, including the one for an unsupported kind, end here and are logged, so the
+    /// handler never throws into the shell.
     /// </summary>
     private void OnConvertToAiProj(object sender, EventArgs e)
     {
@@ -71,8 +71,9 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
           throw new ApplicationException("Cannot import project. Kind: " + aProjKind.ToString());
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        AdvInstLogger.Error(ex.Message, ex.StackTrace);
       }
     }
 

@@ -29,9 +29,10 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
       
       InitializeComponent();    
       
-      this.DataContext = this;
-      
+      // The logo is read before the window binds to itself, so the Image's first read finds it.
       ThemeResources();
+      
+      this.DataContext = this;
     }
 
     #endregion
@@ -39,13 +40,22 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
     #region Event Handling
 
     /// <summary>
-    /// Builds a new BitmapSource from the full logo bitmap on every read.
+    /// Builds a new BitmapSource from the full logo bitmap on every read; the GDI handle it is made
+    /// from is deleted then.
     /// </summary>
     public System.Windows.Media.ImageSource AdvinstImgSrc
     {
       get
       { 
-        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(mThemedImage.GetHbitmap(System.Drawing.Color.Transparent), IntPtr.Zero, new Int32Rect(0, 0, mThemedImage.Width, mThemedImage.Height), null);
+        IntPtr hBitmap = mThemedImage.GetHbitmap(System.Drawing.Color.Transparent);
+        try
+        {
+          return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, new Int32Rect(0, 0, mThemedImage.Width, mThemedImage.Height), null);
+        }
+        finally
+        {
+          Shell32.DeleteObject(hBitmap);
+        }
       }
     }
 

@@ -291,13 +291,13 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner.FilesAndFolder
                 AddGroups(newFolder);
             }
 
-            // Path is filled only the first time, and an existing folder keeps its value. Segments
-            // are joined with no separator: {"APPDIR", "bin"} at index 1 gives "APPDIRbin".
+            // Path is filled only the first time, and an existing folder keeps its value. Each
+            // segment is followed by a separator: {"APPDIR", "bin"} at index 1 gives "APPDIR\bin\".
             if (newFolder.Path == string.Empty)
             {
                 for (int localFolderIndex = 0; localFolderIndex <= aFolderIndex; localFolderIndex++)
                 {
-                    newFolder.Path += path[localFolderIndex];
+                    newFolder.Path += path[localFolderIndex] + System.IO.Path.DirectorySeparatorChar;
                 }
             }
 
@@ -362,9 +362,9 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner.FilesAndFolder
             
             collView.GroupDescriptions.Add(new PropertyGroupDescription(GROUPS_OUTPUT));
 
+            // The output sort follows the project sort, so groups stay ordered by project first.
             if (collView != null && collView.CanSort)
             {
-                collView.SortDescriptions.Clear();
                 collView.SortDescriptions.Add(new SortDescription(GROUPS_OUTPUT, ListSortDirection.Descending));
             }
         }
