@@ -26,16 +26,20 @@ namespace Selbedex.AdvInstVSIntegration
         /// <returns>Build result of the MSBuild project</returns>
         public static BuildResult RunMSBuild(string aProjectFilename, string[] aTargets, string aConfiguration, string aPlatform, Dictionary<string, string> aGlobalProperties = null)
         {
-            // The manager is created outside the try so that finally can always call EndBuild.
+            // The manager and the collection are declared outside the try so that finally can
+            // end a begun build and release the collection.
             var sBuildManager = new BuildManager();
+            ProjectCollection sProjectCollection = null;
+            bool sBuildBegun = false;
 
             try
             {
                 string sFilename = aProjectFilename;
-                var sProjectCollection = new ProjectCollection();
+                sProjectCollection = new ProjectCollection();
                 sProjectCollection.LoadProject(sFilename);
                 var sBuildParameters = new BuildParameters(sProjectCollection);
                 sBuildManager.BeginBuild(sBuildParameters);
+                sBuildBegun = true;
                 var sProperties = new Dictionary<string, string>
                 {
                     {"Platform", aPlatform.Replace(" ", string.Empty)},
@@ -72,7 +76,16 @@ namespace Selbedex.AdvInstVSIntegration
             }
             finally
             {
-                sBuildManager.EndBuild();
+                // EndBuild without BeginBuild would throw and hide the load error above.
+                if (sBuildBegun)
+                {
+                    sBuildManager.EndBuild();
+                }
+                if (sProjectCollection != null)
+                {
+                    sProjectCollection.UnloadAllProjects();
+                    sProjectCollection.Dispose();
+                }
             }
         }
 

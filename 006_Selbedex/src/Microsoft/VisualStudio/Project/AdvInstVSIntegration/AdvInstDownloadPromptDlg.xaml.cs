@@ -37,15 +37,22 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             {
                 // Each read builds a new BitmapSource from a fresh GDI handle taken from the
                 // themed bitmap, so mThemedImage must be set before the binding first reads this
-                // property.
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                      mThemedImage.GetHbitmap(
-                      System.Drawing.Color.Transparent),
-                      IntPtr.Zero,
-                      new Int32Rect(0, 0,
-                          mThemedImage.Width,
-                          mThemedImage.Height),
-                      null);
+                // property. The handle is deleted once the source is made.
+                IntPtr hBitmap = mThemedImage.GetHbitmap(System.Drawing.Color.Transparent);
+                try
+                {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                          hBitmap,
+                          IntPtr.Zero,
+                          new Int32Rect(0, 0,
+                              mThemedImage.Width,
+                              mThemedImage.Height),
+                          null);
+                }
+                finally
+                {
+                    Selbedex.AdvInstExtUtils.Shell32.DeleteObject(hBitmap);
+                }
             }
         }
         #endregion
@@ -56,12 +63,12 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
         {
             mServiceProvider = serviceProvider;
             InitializeComponent();
+            // The logo is themed before the window binds to itself, so the Image's first read of
+            // AdvinstImgSrc finds it.
+            ThemeResources();
+
             // The window binds to itself so the Image can reach AdvinstImgSrc.
             this.DataContext = this;
-
-            // Runs after InitializeComponent, so the logo is themed only once the window has been
-            // built.
-            ThemeResources();
         }
 
         //Closes the modal dialog signaling failed prerequisite downloading
@@ -100,19 +107,22 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 
         void ThemeResources()
         {
-            Stream fileStream = Assembly.GetExecutingAssembly().
-                                    GetManifestResourceStream("Microsoft.VisualStudio.Project.AdvInstVSIntegration.Resources.advinst_logo.png");
+            // The stream and the decoded bitmap are released once the themed copy is made.
+            using (Stream fileStream = Assembly.GetExecutingAssembly().
+                                    GetManifestResourceStream("Microsoft.VisualStudio.Project.AdvInstVSIntegration.Resources.advinst_logo.png"))
             // The bitmap is read from the embedded PNG whose logical name is set in the project
             // file, so the two names must match.
-            mThemedImage = new Bitmap(fileStream);
-            IVsUIShell5 uiShell = mServiceProvider.GetService(typeof(SVsUIShell)) as IVsUIShell5;
+            using (Bitmap decodedImage = new Bitmap(fileStream))
+            {
+                IVsUIShell5 uiShell = mServiceProvider.GetService(typeof(SVsUIShell)) as IVsUIShell5;
 
-            // The theme colour category that holds ToolWindowBackground.
-            Guid environmentCategory = new Guid("624ed9c3-bdfd-41fa-96c3-7c824ea32e3d");
-            uint backGroundColor = uiShell.GetThemedColor(ref environmentCategory, "ToolWindowBackground", (uint)__THEMEDCOLORTYPE.TCT_Background);
-            // Black pixels become transparent, then the rest is themed against the tool window
-            // background so the logo stays readable in dark themes.
-            mThemedImage = GetInvertedBitmap(uiShell, mThemedImage, Color.Black, backGroundColor);
+                // The theme colour category that holds ToolWindowBackground.
+                Guid environmentCategory = new Guid("624ed9c3-bdfd-41fa-96c3-7c824ea32e3d");
+                uint backGroundColor = uiShell.GetThemedColor(ref environmentCategory, "ToolWindowBackground", (uint)__THEMEDCOLORTYPE.TCT_Background);
+                // Black pixels become transparent, then the rest is themed against the tool window
+                // background so the logo stays readable in dark themes.
+                mThemedImage = GetInvertedBitmap(uiShell, decodedImage, Color.Black, backGroundColor);
+            }
         }
 
         #region IDisposable Members
