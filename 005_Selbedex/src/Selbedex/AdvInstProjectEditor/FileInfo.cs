@@ -163,6 +163,11 @@ namespace Selbedex.AdvInstProjectEditor
                     // source.
                     MemoryStream lMemStream = new MemoryStream();
                     lBitmap.Save(lMemStream, ImageFormat.Png);
+                    // The PNG copy is all the image needs: the bitmap and the icon made for this
+                    // read are released (the shared question-mark icon stays).
+                    lBitmap.Dispose();
+                    if (lIcon != SystemIcons.Question)
+                        lIcon.Dispose();
 
                     BitmapImage lBitmapImage = new BitmapImage();
                     lBitmapImage.BeginInit();

@@ -62,7 +62,9 @@ namespace Selbedex.AdvInstProjectEditor.View.ProjectDesigner.FilesAndFolders
                     else {
                         // Branches that do not hold the target are collapsed again, so only the
                         // path to it stays expanded.
-                        lParent.IsExpanded = false;
+                        var lBranch = parent.ItemContainerGenerator.ContainerFromItem(lParentChild) as TreeViewItem;
+                        if (lBranch != null)
+                            lBranch.IsExpanded = false;
                     }
                 }
             }

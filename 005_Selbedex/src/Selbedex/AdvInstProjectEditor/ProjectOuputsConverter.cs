@@ -61,12 +61,19 @@ namespace Selbedex.AdvInstProjectEditor.View.Dialogs
 
             IntPtr hBitmap = aBitmap.GetHbitmap();            
             // Converts the GDI bitmap into a WPF ImageSource. An empty rectangle takes the whole
-            // bitmap.
-            ProjectIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                           hBitmap,
-                           IntPtr.Zero,
-                           Int32Rect.Empty,
-                           BitmapSizeOptions.FromEmptyOptions());
+            // bitmap. The GDI handle is deleted once the source is made.
+            try
+            {
+                ProjectIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                               hBitmap,
+                               IntPtr.Zero,
+                               Int32Rect.Empty,
+                               BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                Shell32.DeleteObject(hBitmap);
+            }
         }
 
         #endregion

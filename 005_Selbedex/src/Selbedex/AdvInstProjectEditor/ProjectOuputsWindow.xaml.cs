@@ -312,9 +312,13 @@ namespace Selbedex.AdvInstProjectEditor.View.Dialogs
             }
 
             IntPtr hIcon = GetIconWithImageList(projectHierarchy, VSITEMID_ROOT);
+            // The image list and the shell hand out new icons, destroyed once copied; the
+            // hierarchy keeps the icon handle it answers.
+            bool destroyIcon = true;
             if (hIcon == IntPtr.Zero)
             {
                 hIcon = GetIconWithoutImageList(projectHierarchy, VSITEMID_ROOT);
+                destroyIcon = (hIcon == IntPtr.Zero);
                 if (hIcon == IntPtr.Zero)
                 {
                     hIcon = GetShellIcon(aProjectNode.Project.FullName);
@@ -323,7 +327,10 @@ namespace Selbedex.AdvInstProjectEditor.View.Dialogs
 
             if (hIcon != IntPtr.Zero)
             {
-                return System.Drawing.Bitmap.FromHicon(hIcon);
+                Bitmap bitmap = System.Drawing.Bitmap.FromHicon(hIcon);
+                if (destroyIcon)
+                    Shell32.DestroyIcon(hIcon);
+                return bitmap;
             }
 
             return null;

@@ -59,9 +59,9 @@ namespace Microsoft.VisualStudio.Project.AdvInstProjectEditor.ViewModel
       }
 
       aCollectionView.GroupDescriptions.Add(new PropertyGroupDescription(GROUPS_OUTPUT));
+      // The output sort follows the project sort, so groups stay ordered by project first.
       if (aCollectionView != null && aCollectionView.CanSort)
       {
-        aCollectionView.SortDescriptions.Clear();
         aCollectionView.SortDescriptions.Add(new SortDescription(GROUPS_OUTPUT, ListSortDirection.Descending));
       }            
     }
@@ -102,13 +102,13 @@ namespace Microsoft.VisualStudio.Project.AdvInstProjectEditor.ViewModel
         AddGroups(aFoundFolder);
       }
 
-      // Path is filled once, by joining parts with no separator: for "APPDIR\\bin" the bin folder
-      // gets "APPDIRbin".
+      // Path is filled once, each part followed by a separator: for "APPDIR\\bin" the bin folder
+      // gets "APPDIR\\bin\\".
       if (aFoundFolder.Path == string.Empty)
       {
         for (int i = 0; i <= aFolderIndex; i++)
         {
-          aFoundFolder.Path += path[i];
+          aFoundFolder.Path += path[i] + System.IO.Path.DirectorySeparatorChar;
         }
       }
 
