@@ -94,8 +94,8 @@ namespace Selbedex.AdvInstExtUtils
         /// </summary>
         public static string ExtractAdvinstConfigName(string aPlatform, string aConfiguration)
         {
-            string x64Prefix = aPlatform + ((string.IsNullOrEmpty(aPlatform)) ? "" : "_");
-            string configString = x64Prefix + aConfiguration;
+            string platformPrefix = aPlatform + ((string.IsNullOrEmpty(aPlatform)) ? "" : "_");
+            string configString = platformPrefix + aConfiguration;
             return ExtractValidMsiIdentifier(configString);
         }
 

@@ -140,7 +140,7 @@ namespace Selbedex.AdvInstVSIntegration
         {
             // The default result is the not-supported command error, returned if nothing sets
             // another value.
-            int result = unchecked((int)0x80040100); // OLECMDERR_E_NOTSUPPORTED
+            int result = (int)OleConstants.OLECMDERR_E_NOTSUPPORTED;
 
             if (targetNode == null)
             {
@@ -256,13 +256,13 @@ namespace Selbedex.AdvInstVSIntegration
             HierarchyNode parentNode = (targetNode == null) ? this : targetNode;
             VSADDRESULT[] vsaddresult = new VSADDRESULT[1];
             vsaddresult[0] = VSADDRESULT.ADDRESULT_Failure;
-            int r = AddItem(parentNode.ID, VSADDITEMOPERATION.VSADDITEMOP_OPENFILE, null, (uint)droppedFiles.Count, source, IntPtr.Zero, vsaddresult);
+            int hr = AddItem(parentNode.ID, VSADDITEMOPERATION.VSADDITEMOP_OPENFILE, null, (uint)droppedFiles.Count, source, IntPtr.Zero, vsaddresult);
 
             // Cancellation by the user, either as the OLE cancel code or as ADDRESULT_Cancel, and
             // S_FALSE are not treated as failures.
-            if (r != VSConstants.S_OK && r != VSConstants.S_FALSE && r != OLECMDERR_E_CANCELED && vsaddresult[0] != VSADDRESULT.ADDRESULT_Cancel)
+            if (hr != VSConstants.S_OK && hr != VSConstants.S_FALSE && hr != OLECMDERR_E_CANCELED && vsaddresult[0] != VSADDRESULT.ADDRESULT_Cancel)
             {
-                ErrorHandler.ThrowOnFailure(r);
+                ErrorHandler.ThrowOnFailure(hr);
             }
 
             return dropDataType;
@@ -288,9 +288,9 @@ namespace Selbedex.AdvInstVSIntegration
             }
             else
             {
-                // When the item id does not resolve to a node, 1 is returned, which is S_FALSE,
-                // and no drop takes place.
-                return 1;
+                // When the item id does not resolve to a node, S_FALSE is returned and no drop
+                // takes place.
+                return VSConstants.S_FALSE;
             }
 
             int result;

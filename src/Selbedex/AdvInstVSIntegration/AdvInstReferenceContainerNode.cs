@@ -25,8 +25,7 @@ namespace Selbedex.AdvInstVSIntegration
 
         protected override ProjectReferenceNode CreateProjectReferenceNode(VSCOMPONENTSELECTORDATA selectorData)
         {
-            AdvinstProjectReferenceNode newReference = new AdvinstProjectReferenceNode(ProjectMgr, selectorData.bstrTitle, selectorData.bstrFile, selectorData.bstrProjRef);
-            return newReference;
+            return new AdvinstProjectReferenceNode(ProjectMgr, selectorData.bstrTitle, selectorData.bstrFile, selectorData.bstrProjRef);
         }
 
         public override object GetIconHandle(bool open)
@@ -68,8 +67,7 @@ namespace Selbedex.AdvInstVSIntegration
         {
             Trace.TraceInformation(String.Format("{0}: FindAdvinstReference. Project: {1}", ToString(), aProject.Name));
 
-            var refNodes = EnumReferences();
-            foreach (var node in refNodes)
+            foreach (var node in EnumReferences())
             {
                 if (node is AdvinstProjectReferenceNode &&
                     (node.Object as VSLangProj.Reference).SourceProject == aProject)

@@ -29,9 +29,8 @@ namespace Selbedex.AdvInstVSIntegration
             bool buildBegun = false;
             try
             {
-                var projectPath = aProjectFilename;
                 projectCollection = new ProjectCollection();
-                var project = projectCollection.LoadProject(projectPath);
+                var project = projectCollection.LoadProject(aProjectFilename);
 
                 var bp = new BuildParameters(projectCollection);
                 bm.BeginBuild(bp);
@@ -43,9 +42,7 @@ namespace Selbedex.AdvInstVSIntegration
 
                 var buildRequestData = new BuildRequestData(aProjectFilename, props, null, aTargets, null);
 
-                var result = bm.PendBuildRequest(buildRequestData).Execute();
-
-                return result;
+                return bm.PendBuildRequest(buildRequestData).Execute();
             }
             catch (System.Exception exc)
             {

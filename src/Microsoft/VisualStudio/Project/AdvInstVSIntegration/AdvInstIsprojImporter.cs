@@ -34,9 +34,9 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
       ErrorHandler.ThrowOnFailure(aProjHierarchy.GetCanonicalName(VSConstants.VSITEMID_ROOT, out aProjFilePath));
       string aSetupProjFilePath = Path.ChangeExtension(aProjFilePath, "isl");
 
-      object aOutObj = null;
-      ErrorHandler.ThrowOnFailure(aProjHierarchy.GetProperty(VSConstants.VSITEMID_ROOT, kSourcePropertyId, out aOutObj));
-      ErrorHandler.ThrowOnFailure(mAdvinstImporter.ImportProjectFile(aSetupProjFilePath, aOutObj as string, Guid.Empty, true, String.Empty, String.Empty));
+      object aProjName = null;
+      ErrorHandler.ThrowOnFailure(aProjHierarchy.GetProperty(VSConstants.VSITEMID_ROOT, kSourcePropertyId, out aProjName));
+      ErrorHandler.ThrowOnFailure(mAdvinstImporter.ImportProjectFile(aSetupProjFilePath, aProjName as string, Guid.Empty, true, String.Empty, String.Empty));
         
       ErrorHandler.ThrowOnFailure(mSolution.CloseSolutionElement((uint)__VSSLNCLOSEOPTIONS.SLNCLOSEOPT_UnloadProject, aProjHierarchy, 0));
       
@@ -46,7 +46,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
     /// <summary>
     /// Root property id passed to GetProperty; its string value is handed to the importer.
     /// </summary>
-    private const int kSourcePropertyId = -2012;
+    private const int kSourcePropertyId = (int)__VSHPROPID.VSHPROPID_Name;
     IServiceProvider mServiceProvider;
     IAdvInstImporter mAdvinstImporter;
     IVsSolution mSolution;

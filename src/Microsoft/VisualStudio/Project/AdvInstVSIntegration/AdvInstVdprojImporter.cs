@@ -76,9 +76,9 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
       aProjectList = new List<IVsHierarchy>();
       IEnumHierarchies aEnumHierarchies = null;
       Guid aGuid = Guid.Empty;
-      uint aDummy = (uint)__VSENUMPROJFLAGS.EPF_UNLOADEDINSOLUTION;
+      uint aFlags = (uint)__VSENUMPROJFLAGS.EPF_UNLOADEDINSOLUTION;
       
-      int aHr = mSolution.GetProjectEnum(aDummy, ref aGuid, out aEnumHierarchies);
+      int aHr = mSolution.GetProjectEnum(aFlags, ref aGuid, out aEnumHierarchies);
       if (aHr != VSConstants.S_OK)
       {
         return aHr;
@@ -193,9 +193,9 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
     {
       IEnumHierarchies aEnumHierarchies = null;
       Guid aGuidProjFactory = Selbedex.AdvInstExtUtils.GuidList.guidAdvInstProjectFactory;
-      uint aDummy = (uint)__VSENUMPROJFLAGS.EPF_ALLINSOLUTION | (uint)__VSENUMPROJFLAGS.EPF_MATCHTYPE;
+      uint aFlags = (uint)__VSENUMPROJFLAGS.EPF_ALLINSOLUTION | (uint)__VSENUMPROJFLAGS.EPF_MATCHTYPE;
 
-      ErrorHandler.ThrowOnFailure(mSolution.GetProjectEnum(aDummy, ref aGuidProjFactory, out aEnumHierarchies));
+      ErrorHandler.ThrowOnFailure(mSolution.GetProjectEnum(aFlags, ref aGuidProjFactory, out aEnumHierarchies));
 
       if (aEnumHierarchies == null)
       {

@@ -41,7 +41,7 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner
         {
             get
             {
-                return ((AdvInstProjectFileNode)mFileNode).Data.InstallDialogs;    
+                return mFileNode.Data.InstallDialogs;    
             }
         }
 
@@ -69,7 +69,7 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner
             this.ProductDetails = new AIPProductDetails(mView.ProductDetailsGrid, mFileNode);
 
             this.BuildsInfo = new ObservableCollection<AIPBuildInstallPars>(
-                (from b in ((AdvInstProjectFileNode)mFileNode).Data.Builds select
+                (from b in mFileNode.Data.Builds select
                     new AIPBuildInstallPars(b)));
 
             // ItemsSource is assigned directly because BuildsInfo is a new collection on every

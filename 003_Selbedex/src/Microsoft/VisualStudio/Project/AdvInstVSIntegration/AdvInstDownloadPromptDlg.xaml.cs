@@ -90,8 +90,8 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 
     private void ThemeResources()
     {     
-      Stream aResource = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Microsoft.VisualStudio.Project.AdvInstVSIntegration.Resources.advinst_logo.png");
-      mThemedImage = new System.Drawing.Bitmap(aResource);
+      Stream resourceStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Microsoft.VisualStudio.Project.AdvInstVSIntegration.Resources.advinst_logo.png");
+      mThemedImage = new System.Drawing.Bitmap(resourceStream);
     }
 
     #endregion

@@ -200,7 +200,7 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner.FilesAndFolder
         {
             get
             {
-                return ((AdvInstProjectFileNode)mFileNode).Data.Files;
+                return mFileNode.Data.Files;
             }
         }
 
@@ -303,8 +303,7 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner.FilesAndFolder
 
             if (aFolderIndex < path.Length - 1)
             {
-                FolderViewModel folder = SetFolder(path, newFolder, ++aFolderIndex);
-                return folder;
+                return SetFolder(path, newFolder, ++aFolderIndex);
             }
 
             return newFolder;
@@ -379,7 +378,7 @@ namespace Selbedex.AdvInstProjectEditor.ViewModel.ProjectDesigner.FilesAndFolder
         {
             try
             {
-                var outputsManager = ((AdvInstProjectFileNode)mFileNode).OutputsManager;
+                var outputsManager = mFileNode.OutputsManager;
 
                 var win = new ProjectOuputsWindow(outputsManager);
                 if (win.ShowDialog() == true)
