@@ -103,7 +103,7 @@ namespace AdvInstVSIntegration.Example
 
             Step("The aip's data, read through AdvInstProjectFileNode.Data", () =>
             {
-                AIPData lData = (AIPData)Aip().Data;
+                AIPData lData = Aip().Data;
                 return string.Format("product '{0}' {1} by '{2}', builds: {3}", lData.ProductName, lData.ProductVersion,
                     lData.CompanyName, string.Join(", ", lData.Builds.Select(lB => lB.BuildName)));
             });

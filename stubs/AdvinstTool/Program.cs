@@ -180,7 +180,7 @@ namespace AdvinstTool
         /// </summary>
         static void ImportVdproj(XDocument aDoc, string aSource)
         {
-            var lSet = new HashSet<string>();
+            var lImportedKeys = new HashSet<string>();
             string lFileSource = null;
             foreach (string lLine in File.ReadLines(aSource))
             {
@@ -190,7 +190,7 @@ namespace AdvinstTool
 
                 string lKey = lMatch.Groups[1].Value;
                 string lValue = lMatch.Groups[2].Value.Replace(@"\\", @"\");
-                if (kImportedProps.Contains(lKey) && lSet.Add(lKey))
+                if (kImportedProps.Contains(lKey) && lImportedKeys.Add(lKey))
                     SetProperty(aDoc, lKey, lValue);
                 else if (lKey == "SourcePath")
                     lFileSource = lValue;

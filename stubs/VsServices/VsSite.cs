@@ -74,7 +74,7 @@ namespace VsServices
     /// </summary>
     public class VsUIShell
     {
-        public int Answer = 1;
+        public int Answer = (int)VSConstants.MessageBoxResult.IDOK;
         public readonly List<string> Shown = new List<string>();
 
         public int ShowMessageBox(uint aRole, ref Guid aClsid, string aTitle, string aText, string aHelpFile, uint aHelpId,

@@ -12,7 +12,7 @@ using Xunit;
 namespace AdvInstVSIntegration.Tests
 {
     /// <summary>
-    /// J14: the project property page shows the selected configuration's properties and applies
+    /// The project property page shows the selected configuration's properties and applies
     /// the edits to them (a WinForms page: the tests run under Xvfb).
     /// </summary>
     public class IntegrationPropertyPageTests
