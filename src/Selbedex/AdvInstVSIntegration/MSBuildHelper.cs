@@ -34,9 +34,8 @@ namespace Selbedex.AdvInstVSIntegration
 
             try
             {
-                string sFilename = aProjectFilename;
                 sProjectCollection = new ProjectCollection();
-                sProjectCollection.LoadProject(sFilename);
+                sProjectCollection.LoadProject(aProjectFilename);
                 var sBuildParameters = new BuildParameters(sProjectCollection);
                 sBuildManager.BeginBuild(sBuildParameters);
                 sBuildBegun = true;
@@ -48,11 +47,11 @@ namespace Selbedex.AdvInstVSIntegration
 
                 if (aGlobalProperties != null )
                 {
-                    foreach (var aProperty in aGlobalProperties)
+                    foreach (var sProperty in aGlobalProperties)
                     {
                         // Caller properties are applied after the defaults, so they can override
                         // Platform and Configuration.
-                        sProperties[aProperty.Key] = aProperty.Value;
+                        sProperties[sProperty.Key] = sProperty.Value;
                     }
                 }
 
@@ -62,9 +61,7 @@ namespace Selbedex.AdvInstVSIntegration
 
                 var sPendingBuild = sBuildManager.PendBuildRequest(sBuildRequest);
 
-                var sBuildResult = sPendingBuild.Execute();
-
-                return sBuildResult;
+                return sPendingBuild.Execute();
             }
             catch (Exception e)
             {

@@ -117,7 +117,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
                 IVsUIShell5 uiShell = mServiceProvider.GetService(typeof(SVsUIShell)) as IVsUIShell5;
 
                 // The theme colour category that holds ToolWindowBackground.
-                Guid environmentCategory = new Guid("624ed9c3-bdfd-41fa-96c3-7c824ea32e3d");
+                Guid environmentCategory = Microsoft.VisualStudio.PlatformUI.EnvironmentColors.Category;
                 uint backGroundColor = uiShell.GetThemedColor(ref environmentCategory, "ToolWindowBackground", (uint)__THEMEDCOLORTYPE.TCT_Background);
                 // Black pixels become transparent, then the rest is themed against the tool window
                 // background so the logo stays readable in dark themes.
