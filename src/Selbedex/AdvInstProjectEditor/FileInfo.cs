@@ -86,8 +86,7 @@ namespace Selbedex.AdvInstProjectEditor
             {
                 if (System.IO.File.Exists(SourcePath))
                 {
-                    System.IO.FileInfo lFile = new System.IO.FileInfo(SourcePath);
-                    return lFile.Length;
+                    return new System.IO.FileInfo(SourcePath).Length;
                 }
                 return -1;
             }
@@ -239,8 +238,7 @@ namespace Selbedex.AdvInstProjectEditor
         {
             try
             {
-                IconExtractor lIconExtractor = new IconExtractor(binaryFile);
-                return lIconExtractor.GetIcon(index);
+                return new IconExtractor(binaryFile).GetIcon(index);
             }
             catch
             {

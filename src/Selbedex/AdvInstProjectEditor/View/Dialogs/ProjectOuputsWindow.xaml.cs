@@ -338,22 +338,22 @@ namespace Selbedex.AdvInstProjectEditor.View.Dialogs
 
         IntPtr GetIconWithImageList(IVsHierarchy hierarchy, uint itemId)
         {
-            object var;
-            IntPtr ppHandle;
-            object var2;
+            object imageListValue;
+            IntPtr imageListHandle;
+            object iconIndexValue;
             int index;
             IntPtr hIcon = IntPtr.Zero;
 
             // The image list is read from the root item, while the index is read for itemId.
-            if (hierarchy.GetProperty(VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_IconImgList, out var) == VSConstants.S_OK)
+            if (hierarchy.GetProperty(VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_IconImgList, out imageListValue) == VSConstants.S_OK)
             {
                 // The property holds a native handle boxed as a number; converting through Int64
                 // keeps it whole in a 64-bit process.
-                ppHandle = new IntPtr(Convert.ToInt64(var));
-                if (hierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_IconIndex, out var2) == VSConstants.S_OK)
+                imageListHandle = new IntPtr(Convert.ToInt64(imageListValue));
+                if (hierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_IconIndex, out iconIndexValue) == VSConstants.S_OK)
                 {
-                    index = Convert.ToInt32(var2);
-                    hIcon = UnsafeNativeMethods.ImageList_GetIcon(ppHandle, index, (uint)ImageListDrawItemConstants.ILD_NORMAL);
+                    index = Convert.ToInt32(iconIndexValue);
+                    hIcon = UnsafeNativeMethods.ImageList_GetIcon(imageListHandle, index, (uint)ImageListDrawItemConstants.ILD_NORMAL);
                 }
             }
 
@@ -364,10 +364,10 @@ namespace Selbedex.AdvInstProjectEditor.View.Dialogs
         {
             IntPtr hIcon = IntPtr.Zero;
 
-            object var;
-            if (aHierarchy.GetProperty(aItemId, (int)__VSHPROPID.VSHPROPID_IconHandle, out var) == VSConstants.S_OK)
+            object iconHandleValue;
+            if (aHierarchy.GetProperty(aItemId, (int)__VSHPROPID.VSHPROPID_IconHandle, out iconHandleValue) == VSConstants.S_OK)
             {
-                hIcon = new IntPtr(Convert.ToInt64(var));
+                hIcon = new IntPtr(Convert.ToInt64(iconHandleValue));
             }
 
             return hIcon;
@@ -423,7 +423,7 @@ namespace Selbedex.AdvInstProjectEditor.View.Dialogs
         /// <summary>
         /// Hierarchy item id of the project node itself, used to ask for the project's own icon.
         /// </summary>
-        private const uint VSITEMID_ROOT = 0xFFFFFFFE;
+        private const uint VSITEMID_ROOT = VSConstants.VSITEMID_ROOT;
         private const int IMAGE_NONE = -1;
         #endregion
     }
