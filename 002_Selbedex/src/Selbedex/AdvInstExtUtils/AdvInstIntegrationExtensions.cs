@@ -13,9 +13,7 @@ namespace Selbedex.AdvInstExtUtils
             }
 
             // LocalPath decodes every escape and keeps the host of a network share.
-            string absolutePath = aUri.LocalPath;
-
-            return new System.IO.FileInfo(absolutePath);
+            return new System.IO.FileInfo(aUri.LocalPath);
         }
     }
 }

@@ -58,11 +58,11 @@ namespace Selbedex.AdvInstExtUtils
 						XDocument doc = XDocument.Parse(cmdExec.Output);
 
 						// get each Lang element
-						foreach (var langAttr in
+						foreach (var lang in
 							doc.Element("Languages").Elements("Language"))
 						{
-							var longDescAttr = langAttr.Attribute("LongDesc");
-							var shortDescAttr = langAttr.Attribute("ShortDesc");
+							var longDescAttr = lang.Attribute("LongDesc");
+							var shortDescAttr = lang.Attribute("ShortDesc");
 
 							// A duplicate long name throws and stops filling the map at that
 							// entry.

@@ -174,7 +174,7 @@ namespace Selbedex.AdvInstExtUtils
             try
             {
 
-                string lAicSrc = String.Format("/edit \"{0}\" /ListVsProjects -solution \"{1}\"", mFileName, ((_DTE)AutomationDTE).Solution.FullName);
+                string lAicSrc = String.Format("/edit \"{0}\" /ListVsProjects -solution \"{1}\"", mFileName, AutomationDTE.Solution.FullName);
                 Execute listCommand = new Execute(lAicSrc, AICmndBase.ApplicationType.Com, false);
                 listCommand.ExecuteCompleted += (source, args) =>
                 {
@@ -274,7 +274,7 @@ namespace Selbedex.AdvInstExtUtils
                         // group.
                         if (!string.IsNullOrEmpty(lOutputs))
                             lAicOutputCmds.Add(String.Format("AddVsOutputGroup -solution \"{0}\" -project_id \"{1}\" -project_name \"{2}\" -output_group \"{3}\" -outputs \"{4}\"",
-                                ((_DTE)AutomationDTE).Solution.FullName, lTplProject.ProjectGuid.ToString("B"), lTplProject.ProjectFriendlyName, lTplProject.OutputGroup,lOutputs));
+                                AutomationDTE.Solution.FullName, lTplProject.ProjectGuid.ToString("B"), lTplProject.ProjectFriendlyName, lTplProject.OutputGroup,lOutputs));
                     }
                     //possible trown during properties access
                     catch (ArgumentException)
@@ -285,7 +285,7 @@ namespace Selbedex.AdvInstExtUtils
                 // that the project still exists.
                 foreach (OutputTuple lTplProject in OutputsToRemove)
                     lAicOutputCmds.Add(String.Format("RemVsOutputGroup -solution \"{0}\" -project_id \"{1}\" -output_group \"{2}\"",
-                        ((_DTE)AutomationDTE).Solution.FullName, lTplProject.ProjectGuid.ToString("B"), lTplProject.OutputGroup));
+                        AutomationDTE.Solution.FullName, lTplProject.ProjectGuid.ToString("B"), lTplProject.OutputGroup));
 
                 return lAicOutputCmds;
             }

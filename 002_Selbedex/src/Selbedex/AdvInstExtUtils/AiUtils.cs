@@ -166,23 +166,23 @@ namespace Selbedex.AdvInstExtUtils
 
 			string cmd = string.Format("/execute \"{0}\" \"{1}\"", aFilename, cmdName);
 			var aiCmd = new AICmndBase(cmd);
-			string aResult;
+			string output;
 
-			int result = aiCmd.Execute(out aResult);
+			int result = aiCmd.Execute(out output);
 			if (result != 0)
 			{
 				// warning ?
-				aResult = string.Empty;
+				output = string.Empty;
 			}
 			else
 			{
 				// remove possible warnings since the Current Project may not be saved
-				aResult = AiOutputTools.TrimWarnings(aResult);
+				output = AiOutputTools.TrimWarnings(output);
 			}
 
 			File.Delete(cmdName);
 
-			return aResult;
+			return output;
 		}
 
 

@@ -119,7 +119,7 @@ namespace Selbedex.AdvInstExtUtils.AICommands
 
 		public int Execute(out string aOutput)
         {
-            int result = -10000;       // error in process start
+            int result = AdvInstCmdLineConsts.GenericError;       // error in process start
 
             aOutput = "";
 
@@ -158,7 +158,7 @@ namespace Selbedex.AdvInstExtUtils.AICommands
 
         public int ExecuteIgnoreOutput()
         {
-            int result = -10000;       // error in process start
+            int result = AdvInstCmdLineConsts.GenericError;       // error in process start
 
             if (mProcess != null)
             {

@@ -147,8 +147,7 @@ namespace Selbedex.AdvInstExtUtils.AICommands
                 EventHandler executeCompleted = ExecuteCompleted;
                 if (executeCompleted != null)
                 {
-                    EventArgs args = new EventArgs();
-                    executeCompleted(this, args);
+                    executeCompleted(this, new EventArgs());
                 }
             }
             catch
