@@ -17,22 +17,22 @@ namespace Selbedex.AdvInstExtUtils
         /// </summary>
         public static string TrimWarnings(string original)
         {
-            string str = original;
+            string result = original;
             // Rescans from the start after each removal until no opening tag remains.
             while (true)
             {
-                int startIndex = str.IndexOf(WarnBegin);
+                int startIndex = result.IndexOf(WarnBegin);
                 if (-1 == startIndex)
                 {
-                    return str;
+                    return result;
                 }
-                StringBuilder builder = new StringBuilder(str.Substring(0, startIndex));
-                int index = str.IndexOf(WarnEnd, startIndex + WarnBegin.Length);
-                if (-1 != index)
+                StringBuilder builder = new StringBuilder(result.Substring(0, startIndex));
+                int endIdx = result.IndexOf(WarnEnd, startIndex + WarnBegin.Length);
+                if (-1 != endIdx)
                 {
-                    builder.Append(str.Substring(index + WarnEnd.Length));
+                    builder.Append(result.Substring(endIdx + WarnEnd.Length));
                 }
-                str = builder.ToString();
+                result = builder.ToString();
             }
         }
     }

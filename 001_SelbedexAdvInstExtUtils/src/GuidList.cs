@@ -4,8 +4,7 @@ namespace Selbedex.AdvInstExtUtils
 
     /// <summary>
     /// String constants exist because attribute arguments must be compile-time constants. The Guid
-    /// fields repeat some of the same values for runtime lookups, so each pair must be changed
-    /// together or registration and command routing will disagree.
+    /// fields are made from some of them for runtime lookups.
     /// </summary>
     public static class GuidList
     {
@@ -19,15 +18,11 @@ namespace Selbedex.AdvInstExtUtils
         public const string guidAdvInstVSOptionsPgString = "27FA9EBC-E505-4B5C-BCC5-29D8548900EF";
         public const string guidAdvInstVSOutWndString = "DAA45C04-EFB6-4E5A-A705-23A33D40537D";
         public const string guidAdvInstProjectFactoryString = "840c416c-b8f3-42bc-b0dd-f6bb14c9f8cb";
-        /// <summary>
-        /// Must stay identical to guidAdvInstProjectEditorCmdSetString above. The same pairing rule
-        /// applies to each Guid field below.
-        /// </summary>
-        public static readonly Guid guidAdvInstProjectEditorCmdSet = new Guid("6dfa036a-614e-4a7a-b947-d3b469928f33");
-        public static readonly Guid guidAdvInstProjectEditorEditorFactory = new Guid("ae40a4d1-a614-4a08-b9e2-b74e011783ed");
-        public static readonly Guid guidAipViewerAdvInstProjectEditor = new Guid("dfa640ba-5d77-4e9e-8caf-82a900ccb12e");
-        public static readonly Guid guidAdvancedInstallerImportCmdSet = new Guid("cc6ead62-57af-441a-9cd2-a679d1c431f4");
-        public static readonly Guid guidAdvInstVSCmdSet = new Guid("b5431066-1006-4e3f-8f8b-3bf4c89da842");
-        public static readonly Guid guidAdvInstProjectFactory = new Guid("840c416c-b8f3-42bc-b0dd-f6bb14c9f8cb");
+        public static readonly Guid guidAdvInstProjectEditorCmdSet = new Guid(guidAdvInstProjectEditorCmdSetString);
+        public static readonly Guid guidAdvInstProjectEditorEditorFactory = new Guid(guidAdvInstProjectEditorEditorFactoryString);
+        public static readonly Guid guidAipViewerAdvInstProjectEditor = new Guid(guidAipViewerAdvInstProjectEditorString);
+        public static readonly Guid guidAdvancedInstallerImportCmdSet = new Guid(guidAdvancedInstallerImportCmdSetString);
+        public static readonly Guid guidAdvInstVSCmdSet = new Guid(guidAdvInstVSCmdSetString);
+        public static readonly Guid guidAdvInstProjectFactory = new Guid(guidAdvInstProjectFactoryString);
     }
 }
